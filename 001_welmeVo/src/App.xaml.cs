@@ -5,9 +5,6 @@ using System.Threading.Tasks;
 
 using CommonServiceLocator;
 
-using welmeVo.Configuration;
-using welmeVo.DataAccess;
-using welmeVo.DataAccess.AzureAppConfig;
 using welmeVo.Models;
 using welmeVo.Models.Enums;
 using welmeVo.Models.JsonModels;
@@ -16,7 +13,6 @@ using welmeVo.Pages;
 using welmeVo.Resources;
 using welmeVo.Utils;
 using welmeVo.Utils.Services;
-using welmeVo.ViewModel;
 
 using Microsoft.AppCenter;
 using Microsoft.AppCenter.Analytics;
@@ -85,7 +81,7 @@ namespace welmeVo
                         SurveyViewModel.SelectedSurvey = new SurveyDetailResModel
                         {
                             ID = notification.SurveyID,
-                            Type = SurveyTypeEnum.EMA,
+                            Type = SurveyTypeEnum.Survey,
                             NotificationReceivedTime = receivedTime,
                             IsInitiatedByNotification = true
                         };
@@ -213,7 +209,7 @@ namespace welmeVo
                             SurveyViewModel.SelectedSurvey = new SurveyDetailResModel
                             {
                                 ID = notification.SurveyID,
-                                Type = SurveyTypeEnum.EMA,
+                                Type = SurveyTypeEnum.Survey,
                                 NotificationReceivedTime = receivedTime,
                                 IsInitiatedByNotification = true
                             };
@@ -338,11 +334,11 @@ namespace welmeVo
         {
             var localeest = ServiceLocator.Current.GetInstance<ILocaleSetter>();
             // A language other than English or Spanish leaves the current locale unchanged.
-            if (LoginVM.CurrentUser.SelectedLanguage == LangEnum.English)
+            if (LoginVM.CurrentUser.SelectedLanguage == LangEnum.En)
             {
                 localeest.SetLocale("en");
             }
-            else if (LoginVM.CurrentUser.SelectedLanguage == LangEnum.Spanish)
+            else if (LoginVM.CurrentUser.SelectedLanguage == LangEnum.Es)
             {
                 localeest.SetLocale("es");
             }

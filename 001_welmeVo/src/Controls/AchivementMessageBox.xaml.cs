@@ -95,7 +95,7 @@ namespace welmeVo.Controls
             {
                 get
                 {
-                    return VMLocator.LoginVM.CurrentUser.SelectedLanguage == Models.Enums.LangEnum.ku ? "achivementPopupes.png" : "achivementPopup.png";
+                    return VMLocator.LoginVM.CurrentUser.SelectedLanguage == Models.Enums.LangEnum.Es ? "achivementPopupes.png" : "achivementPopup.png";
                 }
             }
              

@@ -1,9 +1,7 @@
 using System;
-using welmeVo.Model;
 using welmeVo.Utils;
 using welmeVo.ViewModel;
 using Xamarin.Forms;
-using welmeVo.Data;
 
 
 

@@ -5,7 +5,6 @@ using welmeVo.Models.JsonModels;
 using welmeVo.Pages.Views.ControlTemplates;
 using welmeVo.ViewModel;
 using Xamarin.Forms;
-using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 
 using welmeVo.Models.JsonModels.Responses;
 

@@ -132,7 +132,7 @@ namespace welmeVo.Pages
 
 				// Users with no video URL get the slider tutorial instead of the video.
 				if (string.IsNullOrEmpty(ViewModel.VMLocator.LoginVM.CurrentUser.VideoUrl))
-					await Navigation.PushAsync(new TutorialPages.SliderPage(isFirstTime: true));
+					await Navigation.PushAsync(new TutorialPages.SliderPage(isFirstStart: true));
 				else
 					await Navigation.PushAsync(new TutorialPages.VideoPage(true, false));
 			});

@@ -11,7 +11,6 @@ using System.Net.Http.Headers;
 using Xamarin.Forms;
 using welmeVo.Models.JsonModels.Requests;
 using welmeVo.Models.JsonModels.Responses;
-using welmeVo.Models.LocalModels;
 using Plugin.Connectivity;
 using Plugin.FileUploader;
 using welmeVo.Utils.LocalDatabase;

@@ -717,7 +717,7 @@ namespace welmeVo.Utils
                 var surveys = JsonConvert.DeserializeObject<List<int>>(upd.SurveysIDsString);
                 // Only questionnaires that are already unlocked get their completion set. Other
                 // surveys keep the default value.
-                var qures = Surveys.Where(s => s.IsUnlocked && s.Type == SurveyTypeEnum.Questionnaire).ToList();
+                var qures = Surveys.Where(s => s.IsUnlocked && s.Type == SurveyTypeEnum.Questionnairy).ToList();
                 foreach (var que in qures)
                 {
                     que.IsCompleted = surveys.Contains(que.ID);

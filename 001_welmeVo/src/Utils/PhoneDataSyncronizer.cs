@@ -11,7 +11,6 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using welmeVo.Models.JsonModels.Requests;
 using welmeVo.Models.JsonModels.Responses;
-using welmeVo.Models.LocalModels;
 using Plugin.Connectivity;
 
 namespace welmeVo.Utils

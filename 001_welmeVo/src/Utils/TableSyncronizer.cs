@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using welmeVo.Models.LocalModels;
 using Newtonsoft.Json;
 using welmeVo.Models.JsonModels.Requests;
 using welmeVo.Models.JsonModels.Responses;

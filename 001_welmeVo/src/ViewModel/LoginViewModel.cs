@@ -379,7 +379,7 @@ namespace welmeVo.ViewModel
                 LoginStr = "Login";
                 PasswordStr = "Password";
                 LoginButtonStr = "SIGN IN";
-                selectedLang = LangEnum.English;
+                selectedLang = LangEnum.En;
             }
             else
             {
@@ -390,7 +390,7 @@ namespace welmeVo.ViewModel
                 LoginStr = "Usuario";
                 PasswordStr = "Contraseña";
                 LoginButtonStr = "Registrarse";
-                selectedLang = LangEnum.Spanish;
+                selectedLang = LangEnum.Es;
             }
         }
 

@@ -24,7 +24,7 @@ namespace welmeVo.Pages.TutorialPages
         /// Read once through the binding on root; Spanish gets the "es" image, every other language
         /// the English one.
         /// </summary>
-        public string ImageName => VMLocator.LoginVM.CurrentUser.SelectedLanguage == LangEnum.es ? "screen05es.png" : "screen05.png";
+        public string ImageName => VMLocator.LoginVM.CurrentUser.SelectedLanguage == LangEnum.Es ? "screen05es.png" : "screen05.png";
 
     }
 

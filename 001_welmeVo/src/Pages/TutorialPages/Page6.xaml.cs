@@ -69,7 +69,7 @@ namespace welmeVo.Pages.TutorialPages
 
         }
 
-        public string ImageName => VMLocator.LoginVM.CurrentUser.SelectedLanguage == LangEnum.es ? "screen06es.png" : "screen06.png";
+        public string ImageName => VMLocator.LoginVM.CurrentUser.SelectedLanguage == LangEnum.Es ? "screen06es.png" : "screen06.png";
 
     }
 

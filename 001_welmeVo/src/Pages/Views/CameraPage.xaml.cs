@@ -1,8 +1,5 @@
-using welmeVo.Enums;
 using welmeVo.Pages.TutorialPages;
 using welmeVo.Resources;
-using welmeVo.Utils.ApiService;
-using welmeVo.Utils.ModelManager;
 using welmeVo.Utils.Services;
 using Xamarin.Essentials;
 using Xamarin.Forms;

@@ -1,6 +1,5 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using welmeVo.Helpers;
 using welmeVo.Models.JsonModels.Responses;
 namespace welmeVo.Pages.Views
 {

@@ -1,8 +1,4 @@
-using welmeVo.Base;
-using welmeVo.CommonHelpers;
 using welmeVo.Controls;
-using welmeVo.Managers;
-using welmeVo.Models.Base;
 using welmeVo.Models.JsonModels.Responses;
 using welmeVo.ViewModel;
 using FFImageLoading.Forms;

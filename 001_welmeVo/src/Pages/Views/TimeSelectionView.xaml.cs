@@ -1,8 +1,5 @@
 using System;
 using welmeVo.Controls;
-using welmeVo.Enums;
-using welmeVo.Interfaces;
-using welmeVo.Models.Tables;
 using Xamarin.Forms;
 using welmeVo.Models.JsonModels.Responses;
 

@@ -345,11 +345,11 @@ namespace welmeVo.Utils.LocalDatabase
             BaseQuestionRes result = null;
             BaseSelectionListQuestion model = null;
 
-            if (dbQuestion.QuestionType == QuestionsTypeEnum.RadioButton || dbQuestion.QuestionType == QuestionsTypeEnum.RadioButtonAudio)
+            if (dbQuestion.QuestionType == QuestionsTypeEnum.RadioQuestion || dbQuestion.QuestionType == QuestionsTypeEnum.SingleSelectionImageList)
             {
                 model = new RadioButtonQuestionResModel();
             }
-            if (dbQuestion.QuestionType == QuestionsTypeEnum.CheckBox || dbQuestion.QuestionType == QuestionsTypeEnum.CheckBoxAudio)
+            if (dbQuestion.QuestionType == QuestionsTypeEnum.CheckboxQuestion || dbQuestion.QuestionType == QuestionsTypeEnum.MultiSelectionImageList)
             {
                 model = new MultiCheckBoxQuestionResModel();
             }
@@ -382,7 +382,7 @@ namespace welmeVo.Utils.LocalDatabase
                 result = model;
             }
 
-            if (dbQuestion.QuestionType == QuestionsTypeEnum.PointSelection)
+            if (dbQuestion.QuestionType == QuestionsTypeEnum.GridQuestion)
             {
                 result = new PointSelectionQuestionResModel()
                 {
@@ -391,7 +391,7 @@ namespace welmeVo.Utils.LocalDatabase
                 };
             }
 
-            if (dbQuestion.QuestionType == QuestionsTypeEnum.Equalizer)
+            if (dbQuestion.QuestionType == QuestionsTypeEnum.EqualizerSlider)
             {
                 result = new EqualizerSliderQuestionResModel()
                 {
@@ -417,7 +417,7 @@ namespace welmeVo.Utils.LocalDatabase
                 result = new TimeQuestionResModel() { Image = dbQuestion.Image };
             }
 
-            if (dbQuestion.QuestionType == QuestionsTypeEnum.DurationHm)
+            if (dbQuestion.QuestionType == QuestionsTypeEnum.DurationHM)
             {
                 result = new DurationHMQuestionResModel() { Image = dbQuestion.Image };
             }
@@ -441,7 +441,7 @@ namespace welmeVo.Utils.LocalDatabase
                 };
             }            
 
-            if (dbQuestion.QuestionType == QuestionsTypeEnum.Vedio)
+            if (dbQuestion.QuestionType == QuestionsTypeEnum.Video)
             {              
                 result = new VideoQuestionResModel()
                 {

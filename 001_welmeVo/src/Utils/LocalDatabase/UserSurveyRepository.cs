@@ -1,18 +1,14 @@
 using welmeVo.Models.DbModels;
-using welmeVo.Models.ExternalModels.UserManagement;
-using welmeVo.Models.ExternalModels.Surveying;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using welmeVo.Utils.UiUtils;
 using welmeVo.Models.JsonModels.Responses;
 using welmeVo.Models.JsonModels.Requests;
 using Plugin.Settings;
 using welmeVo.ViewModel;
-using welmeVo.Utils.Enums;
 using Plugin.FileUploader.Abstractions;
 using Plugin.FileUploader;
 
@@ -37,7 +33,7 @@ namespace welmeVo.Utils.LocalDatabase
         /// Rebuilds upload models for the surveys whose stored server id equals serverId; passing 0
         /// selects the ones not yet synced.
         /// </summary>
-        public async Task<List<UserSurveyResultModel>> GetUsSurveyRequestModels(int serverId)
+        public async Task<List<UserSurveyResultModel>> GetUsSurveyRequestModels(int serverId = 0)
         {
             List<DbUserSurveyModel> dbUsSurveys = await Db.GetTableQueryObj<DbUserSurveyModel>().Where(s => s.ServerID == serverId).ToListAsync();
             List<UserSurveyResultModel> list = new List<UserSurveyResultModel>();

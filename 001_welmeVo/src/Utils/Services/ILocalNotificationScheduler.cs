@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using welmeVo.Enums;
 using welmeVo.Models.JsonModels;
 using welmeVo.Models.JsonModels.Responses;
 

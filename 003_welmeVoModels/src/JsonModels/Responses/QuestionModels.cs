@@ -29,6 +29,10 @@ namespace welmeVo.Models.JsonModels.Responses
         /// Path of the voice answer recorded on the phone, null when there is none.
         /// </summary>
         public string AudioFile { get; set; }
+        /// <summary>
+        /// Path of the video recorded with the answer (face recording or selfie), null when there is none.
+        /// </summary>
+        public string VideoFile { get; set; }
         public string Image { get; set; }
         public bool HasImage => !string.IsNullOrEmpty(Image);
 

@@ -22,7 +22,7 @@ namespace welmeVo.Pages.Views.Popups
                 WidthRequest = 120,
                 HeightRequest = 120,
                 HorizontalOptions = LayoutOptions.Center,
-                Source = (ImageSource)Application.Current.Resources["NoConnectionIcon"]
+                Source = (string)Application.Current.Resources["NoConnectionIcon"]
             };
 
             stackLayout.Children.Add(image);
