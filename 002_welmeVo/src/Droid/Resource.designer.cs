@@ -7,5 +7,17 @@ namespace welmeVo.Droid
         {
             Android.Runtime.ResourceIdManager.UpdateIdValues();
         }
+
+        public partial class Drawable
+        {
+            // aapt_resource_type 0x07: Resources/drawable/icon.png
+            public static int icon = 2131165365;
+        }
+
+        public partial class Raw
+        {
+            // aapt_resource_type 0x0D: Resources/raw/notification_tone.wav
+            public static int notification_tone = 2131558401;
+        }
     }
 }
