@@ -30,7 +30,10 @@ namespace welmeVo.ViewModel
     /// </summary>
     public class SurveyViewModel : BaseViewModel
     {
-        static readonly CultureInfo UsCulture = new CultureInfo("en-US");
+        /// <summary>
+        /// The UTC times of a result are written like the dates the web service sends.
+        /// </summary>
+        static string UtcString(DateTime time) => time.ToUniversalTime().ToString("MM/dd/yyyy H:mm:ss", CultureInfo.InvariantCulture);
 
         BaseQuestionRes _currentQuestion;
         double _surveyProgress;
@@ -163,8 +166,8 @@ namespace welmeVo.ViewModel
 
         /// <summary>
         /// Opens the selected survey at its first question. The practice survey is fetched from
-        /// the server and stored first when the phone does not hold it yet. False when the survey
-        /// has no question on the phone.
+        /// the server and stored first when the phone does not hold it yet (the first run, before
+        /// any sync). False when the survey has no question on the phone.
         /// </summary>
         public async Task<bool> StartSurvey()
         {
@@ -175,18 +178,18 @@ namespace welmeVo.ViewModel
             startTimeUtc = DateTime.UtcNow;
 
             var surveyId = SelectedSurvey.ID;
-            if (IsPractice && !CrossSettings.Current.GetValueOrDefault("hasSavedFirstSurvey", false))
+            var dbSurvey = await LocalDataManager.LocalDb.GetTableQueryObj<DbSurveyModel>().Where(s => s.ID == surveyId).FirstOrDefaultAsync();
+            if (dbSurvey == null && IsPractice)
             {
                 var res = await GetList<ListResponse<DbSurveyModel>>("Surveys/AllSurveys?excludeId=0", true);
-                var firstSurvey = res.Success ? res.ListResult.FirstOrDefault(s => s.ID == surveyId) : null;
-                if (firstSurvey != null && await LocalDataManager.InsertFirstSurvey(firstSurvey))
+                dbSurvey = res.Success ? res.ListResult.FirstOrDefault(s => s.ID == surveyId) : null;
+                if (dbSurvey != null && await LocalDataManager.InsertFirstSurvey(dbSurvey))
                 {
                     CrossSettings.Current.AddOrUpdateValue("firstSurveyId", surveyId);
                     CrossSettings.Current.AddOrUpdateValue("hasSavedFirstSurvey", true);
                 }
             }
 
-            var dbSurvey = await LocalDataManager.LocalDb.GetTableQueryObj<DbSurveyModel>().Where(s => s.ID == surveyId).FirstOrDefaultAsync();
             surveyTypeId = (int)(dbSurvey?.Type ?? SelectedSurvey.Type);
             if (string.IsNullOrEmpty(SelectedSurvey.Name))
                 SelectedSurvey.Name = dbSurvey?.Name;
@@ -297,15 +300,17 @@ namespace welmeVo.ViewModel
             }
 
             var answer = skipped ? Tuple.Create<string, string>(null, null) : AnswerOf(question);
+            if (recordingQuestion == question)
+                StopFaceRecording();
             return new QuestionReq
             {
                 ID = question.ID,
                 SelectedAnswerText = answer.Item1,
                 SelectedAnswerValue = answer.Item2,
-                ResponseTimeUtcString = DateTime.UtcNow.ToString(UsCulture),
+                ResponseTimeUtcString = UtcString(DateTime.UtcNow),
                 IsSkipped = skipped,
                 AudioFile = question.AudioFile,
-                VideoFile = recordingQuestion == question ? StopFaceRecording() : (question as SelfieRecorderQuestionResModel)?.VideoFile
+                VideoFile = question.VideoFile
             };
         }
 
@@ -439,12 +444,13 @@ namespace welmeVo.ViewModel
             await ServiceLocator.Current.GetInstance<ICameraService>().StartRecording();
         }
 
-        string StopFaceRecording()
+        void StopFaceRecording()
         {
             if (recordingQuestion == null)
-                return null;
+                return;
+            var question = recordingQuestion;
             recordingQuestion = null;
-            return ServiceLocator.Current.GetInstance<ICameraService>().StopRecording();
+            question.VideoFile = ServiceLocator.Current.GetInstance<ICameraService>().StopRecording();
         }
 
         /// <summary>
@@ -464,9 +470,9 @@ namespace welmeVo.ViewModel
                     SurveyID = SelectedSurvey.ID,
                     SurveyTypeID = surveyTypeId,
                     UserID = VMLocator.LoginVM.CurrentUser.ID,
-                    StartTimeUtcString = startTimeUtc.ToString(UsCulture),
+                    StartTimeUtcString = UtcString(startTimeUtc),
                     IsInitiatedByNotification = SelectedSurvey.IsInitiatedByNotification,
-                    NotificationReceivedUtcTimeString = notification != null ? SelectedSurvey.NotificationReceivedTime.ToUniversalTime().ToString(UsCulture) : null,
+                    NotificationReceivedUtcTimeString = notification != null ? UtcString(SelectedSurvey.NotificationReceivedTime) : null,
                     NotificationName = notification?.Name,
                     CanSaveSurveyProgress = true,
                     // The shutdowns and boots recorded since the last saved survey go with this one.
