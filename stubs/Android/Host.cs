@@ -20,7 +20,8 @@ namespace Android
         static readonly Queue<Action> queue = new Queue<Action>();
         static readonly List<(DateTime due, TimeSpan every, Func<bool> tick)> timers = new List<(DateTime, TimeSpan, Func<bool>)>();
         public static int MainThreadId { get; private set; }
-        public static readonly SynchronizationContext MainContext = new LooperContext();
+        /// <summary>The main thread's context; a new one for each process (Reset), so work an ended process left behind (awaited delays) is dropped.</summary>
+        public static SynchronizationContext MainContext { get; private set; } = new LooperContext();
         public static bool IsMainThread => MainThreadId == 0 || Thread.CurrentThread.ManagedThreadId == MainThreadId;
         /// <summary>Any unhandled exception of a posted action lands here (and in the log).</summary>
         public static Action<Exception> OnError = e => Console.Error.WriteLine(e);
@@ -106,7 +107,7 @@ namespace Android
 
         sealed class LooperContext : SynchronizationContext
         {
-            public override void Post(SendOrPostCallback d, object state) => Host.Post(() => d(state));
+            public override void Post(SendOrPostCallback d, object state) { if (this == MainContext) Host.Post(() => d(state)); }
             public override void Send(SendOrPostCallback d, object state)
             {
                 if (IsMainThread) d(state);
@@ -158,6 +159,7 @@ namespace Android
         /// <summary>The launcher's part: a new activity with this Intent, or (SingleTop, already running) OnNewIntent.</summary>
         public static Activity StartActivity(Intent intent)
         {
+            if (MainThreadId == 0) BecomeMainThread();
             if (intent.Component == null || !typeof(Activity).IsAssignableFrom(intent.Component))
             {
                 ExternalActivities.Add(intent);
@@ -245,7 +247,7 @@ namespace Android
         public static void Reset()
         {
             ClearRunning();
-            Offset = TimeSpan.Zero; MainThreadId = 0; PushToken = null;
+            Offset = TimeSpan.Zero; MainThreadId = 0; PushToken = null; MainContext = new LooperContext();
             Channels.Clear(); Granted.Clear(); Content.Clear(); UsageStats.Clear(); UsageAccessGranted = false;
             ExternalActivities.Clear(); OpenedUris.Clear(); PlayedSounds.Clear(); Alerts.Clear(); ActionSheets.Clear(); lock (Log) Log.Clear();
             Sensors = new HashSet<SensorType> { SensorType.Accelerometer, SensorType.Gyroscope, SensorType.Light, SensorType.StepCounter };

@@ -75,6 +75,7 @@ namespace AndroidHost
         {
             var notes = AHost.Notifications.ToList(); var alarms = AHost.Alarms.ToList(); var channels = AHost.Channels.ToList();
             var granted = AHost.Granted.ToList(); var offset = AHost.Offset; var token = AHost.PushToken; var usage = AHost.UsageAccessGranted;
+            var content = AHost.Content.ToList(); var stats = AHost.UsageStats.ToList(); var sensors = AHost.Sensors;
             foreach (var p in PopupNavigation.Instance.PopupStack) PopupNavigation.Instance.RemovePageAsync(p);
             AHost.Reset();
             if (!newDevice)
@@ -82,6 +83,8 @@ namespace AndroidHost
                 foreach (var n in notes) AHost.Notifications[n.Key] = n.Value;
                 foreach (var c in channels) AHost.Channels[c.Key] = c.Value;
                 AHost.Alarms.AddRange(alarms); AHost.Granted.UnionWith(granted); AHost.PushToken = token; AHost.UsageAccessGranted = usage;
+                foreach (var c in content) AHost.Content[c.Key] = c.Value;
+                AHost.UsageStats.AddRange(stats); AHost.Sensors = sensors;
                 if (offset != TimeSpan.Zero) AHost.AdvanceTime(offset);
             }
             Plugin.Connectivity.CrossConnectivity.Current.IsConnected = true;
@@ -199,6 +202,7 @@ namespace AndroidHost
                 var opts = ((Prop(e, "ItemsSource") ?? Prop(e, "Children")) as System.Collections.IEnumerable)?.Cast<object>().Select(o => o is Element x ? Prop(x, "Text") as string : o?.ToString()).ToArray() ?? new string[0];
                 Add("choice", "", e, row, $"{(sel >= 0 && sel < opts.Length ? opts[sel] : "-")} {{{string.Join(" | ", opts)}}}", opts);
             }
+            else if (Prop(e, "HorizontalCellIndex") is int cx && Prop(e, "VerticalCellIndex") is int cy) Add("grid", "", e, row, $"cell {cx},{cy} (pick N x,y taps a cell)");
             else if (e.GetType().GetProperty("Source") != null) Add(e.GetType().Name, Src(Prop(e, "Source")), e, row, $"{Src(Prop(e, "Source"))} {Prop(e, "State")}".Trim());
             else if (!string.IsNullOrEmpty(text)) Add("", text, e, row);
         }
@@ -284,10 +288,17 @@ namespace AndroidHost
             Settle();
         }
 
-        /// <summary>Picks an option of a picker (or the app's segmented/snap lists) by its text, or by index from 0.</summary>
+        /// <summary>Picks an option of a picker (or the app's segmented/snap lists) by its text, or by index from 0; on a cell grid, the cell "x,y".</summary>
         public void Pick(string what, string option)
         {
             var it = Find(what);
+            if (it.Kind == "grid")
+            {   // a finger on the cell x,y of a cell grid
+                var xy = option.Split(',').Select(v => int.Parse(v.Trim())).ToArray();
+                it.Element.GetType().GetProperty("HorizontalCellIndex").SetValue(it.Element, xy[0]);
+                it.Element.GetType().GetProperty("VerticalCellIndex").SetValue(it.Element, xy[1]);
+                Settle(); return;
+            }
             int i = Array.FindIndex(it.Options ?? new string[0], o => string.Equals(o, option, StringComparison.OrdinalIgnoreCase));
             if (i < 0 && !int.TryParse(option, out i)) throw new InvalidOperationException($"\"{option}\" is not an option of {it.Text}");
             if (it.Element is Picker p) p.SelectedIndex = i;

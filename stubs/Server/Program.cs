@@ -29,6 +29,9 @@ var baseUrl = $"http://localhost:{port}";
 var dataDir = Path.Combine(AppContext.BaseDirectory, "Data");
 var study = JObject.Parse(File.ReadAllText(Path.Combine(dataDir, "study.json")).Replace("{server}", baseUrl));
 var startUtc = DateTime.UtcNow;
+// The study's clock: real time plus what POST /clock?minutes=N has let pass (for tests of later study events).
+var clock = TimeSpan.Zero;
+DateTime Now() => DateTime.UtcNow + clock;
 // The study's dates count from the start: whole UTC days from its date, or minutes from its instant.
 DateTime Day(JToken days) => startUtc.Date.AddDays((int?)days ?? 0);
 DateTime At(JToken minutes) => startUtc.AddMinutes((double?)minutes ?? 0);
@@ -43,9 +46,10 @@ var store = Directory.GetFiles(outDir, "*.json").ToDictionary(Path.GetFileNameWi
 JArray Rows(string kind) { lock (store) return store.TryGetValue(kind, out var a) ? a : store[kind] = new JArray(); }
 void Keep(string kind, object row)
 {
-    lock (store) { Rows(kind).Add(JObject.FromObject(row)); File.WriteAllText(Path.Combine(outDir, kind + ".json"), Rows(kind).ToString()); }
+    lock (store) { Rows(kind).Add(JObject.FromObject(row)); Write(kind); }
 }
-void Write(string kind) { lock (store) File.WriteAllText(Path.Combine(outDir, kind + ".json"), Rows(kind).ToString()); }
+// Written whole, then moved in place, so a reader never sees a half-written file.
+void Write(string kind) { lock (store) { var f = Path.Combine(outDir, kind + ".json"); File.WriteAllText(f + ".tmp", Rows(kind).ToString()); File.Move(f + ".tmp", f, true); } }
 int NextId(string kind, string key, int first) => Rows(kind).Select(r => (int?)r[key] ?? 0).DefaultIfEmpty(first - 1).Max() + 1;
 
 JObject Group(string lab) => study["Groups"].Cast<JObject>().FirstOrDefault(g => (string)g["Key"] == lab);
@@ -54,8 +58,8 @@ IEnumerable<JObject> Users(string lab) => study["Users"].Cast<JObject>().Where(u
 JObject UserById(string lab, int id) => Users(lab).FirstOrDefault(u => (int)u["ID"] == id);
 JObject UserByLogin(string lab, string login) => Users(lab).FirstOrDefault(u => string.Equals((string)u["Login"], login, StringComparison.OrdinalIgnoreCase));
 
-T Ok<T>(T r) where T : ResponseBase { r.Success = true; r.ServerDateUtc = DateTime.UtcNow; return r; }
-T Fail<T>(T r, string message) where T : ResponseBase { r.Success = false; r.ErrorMessage = message; r.ServerDateUtc = DateTime.UtcNow; return r; }
+T Ok<T>(T r) where T : ResponseBase { r.Success = true; r.ServerDateUtc = Now(); return r; }
+T Fail<T>(T r, string message) where T : ResponseBase { r.Success = false; r.ErrorMessage = message; r.ServerDateUtc = Now(); return r; }
 IResult Json(object o, int status = 200) => Results.Content(JsonConvert.SerializeObject(o), "application/json", System.Text.Encoding.UTF8, status);
 async Task<T> Body<T>(HttpRequest r) => JsonConvert.DeserializeObject<T>(await new StreamReader(r.Body).ReadToEndAsync(), dates);
 
@@ -85,10 +89,10 @@ StudySetupModel Setup(int packId)
 // A survey is published AppearAfterMinutes after the start; its unlock date is the latest lock
 // date change already made, else its own day (surveys without one open with the study).
 DateTime UnlockDate(JObject s) =>
-    Day(study["LockDateChanges"].LastOrDefault(c => (int)c["SurveyID"] == (int)s["ID"] && At(c["AfterMinutes"]) <= DateTime.UtcNow)?["UnlockDaysFromServerStart"]
+    Day(study["LockDateChanges"].LastOrDefault(c => (int)c["SurveyID"] == (int)s["ID"] && At(c["AfterMinutes"]) <= Now())?["UnlockDaysFromServerStart"]
         ?? s["UnlockDaysFromServerStart"] ?? study["StudySettings"]["StartDaysFromServerStart"]);
 IEnumerable<JObject> Surveys(DateTime since) => study["Surveys"].Cast<JObject>()
-    .Where(s => At(s["AppearAfterMinutes"]) is var at && at > since && at <= DateTime.UtcNow)
+    .Where(s => At(s["AppearAfterMinutes"]) is var at && at > since && at <= Now())
     .Select(s =>
     {
         var w = (JObject)s.DeepClone();
@@ -99,14 +103,14 @@ IEnumerable<JObject> Surveys(DateTime since) => study["Surveys"].Cast<JObject>()
 // Announcements appear and may be withdrawn later; a changed one since the date is sent again.
 List<AnnouncementModel> Announcements(DateTime since, bool withRemoved) => study["Announcements"].Where(a =>
 {
-    var now = DateTime.UtcNow;
+    var now = Now();
     var removed = a["RemovedAfterMinutes"] != null && At(a["RemovedAfterMinutes"]) <= now;
     var changed = removed ? At(a["RemovedAfterMinutes"]) : At(a["AppearAfterMinutes"]);
     return At(a["AppearAfterMinutes"]) <= now && changed > since && (withRemoved || !removed);
 }).Select(a =>
 {
     var m = a.ToObject<AnnouncementModel>();
-    m.IsRemoved = a["RemovedAfterMinutes"] != null && At(a["RemovedAfterMinutes"]) <= DateTime.UtcNow;
+    m.IsRemoved = a["RemovedAfterMinutes"] != null && At(a["RemovedAfterMinutes"]) <= Now();
     return m;
 }).ToList();
 List<UserProgress> Progresses(int userId, DateTime since, int except = 0)
@@ -138,6 +142,8 @@ app.MapGet("/kv/{key}", (string key) => key != "LabsServers" ? Results.NotFound(
     tags = new { }
 }), "application/vnd.microsoft.appconfig.kv+json"));
 
+app.MapPost("/clock", (double minutes) => { clock += TimeSpan.FromMinutes(minutes); return Results.Ok(Now()); });
+
 var contentTypes = new FileExtensionContentTypeProvider();
 app.MapGet("/media/{file}", (string file) =>
 {
@@ -158,7 +164,7 @@ api.MapPost("User/Login", async (string lab, HttpRequest r) =>
     var req = await Body<LoginRequest>(r) ?? new LoginRequest();
     var user = UserByLogin(lab, req.Login);
     var known = user != null && (string)user["Password"] == req.Password;
-    Keep("Logins", new { Lab = lab, req.Login, req.PackId, req.Platform, req.DeviceToken, req.TimeZoneUtcOffsetString, Success = known && HasPack(lab, req.PackId), DateUtc = DateTime.UtcNow });
+    Keep("Logins", new { Lab = lab, req.Login, req.PackId, req.Platform, req.DeviceToken, req.TimeZoneUtcOffsetString, Success = known && HasPack(lab, req.PackId), DateUtc = Now() });
     if (!known) return Json(Fail(new LoginResponse(), "Wrong login or password."));
     if (!HasPack(lab, req.PackId)) return Json(Fail(new LoginResponse(), "This pack is not part of the study group."));
     return Json(Ok(new LoginResponse { ID = (int)user["ID"], Login = (string)user["Login"], FirstName = (string)user["FirstName"], LastName = (string)user["LastName"], VideoUrl = (string)user["VideoUrl"] }));
@@ -196,7 +202,7 @@ api.MapPost("DataSynchronizations/Sync", async (string lab, HttpRequest r) =>
         {
             us.Id = NextId("UserSurveys", "Id", 1001);
             var row = JObject.FromObject(us);
-            row["Lab"] = lab; row["PackId"] = req.PackId; row["ReceivedUtc"] = DateTime.UtcNow;
+            row["Lab"] = lab; row["PackId"] = req.PackId; row["ReceivedUtc"] = Now();
             Rows("UserSurveys").Add(row);
             res.ServerAddedUserSurveysIds.Add(us.Id);
         }
@@ -206,7 +212,7 @@ api.MapPost("DataSynchronizations/Sync", async (string lab, HttpRequest r) =>
             if (old == null) p.ID = NextId("UserProgress", "ID", 501); else old.Remove();
             if (p.UserID == 0) p.UserID = req.UserId;
             var row = JObject.FromObject(p);
-            row["ChangedUtc"] = DateTime.UtcNow;
+            row["ChangedUtc"] = Now();
             Rows("UserProgress").Add(row);
             res.ServerAddedUserProgressIds.Add(p.ID);
         }
@@ -216,7 +222,7 @@ api.MapPost("DataSynchronizations/Sync", async (string lab, HttpRequest r) =>
     res.UserProgresses = Progresses(req.UserId, Since(req.LastUpdateCheckedForUserSurveyProgressDateUtcString), res.ServerAddedUserProgressIds.FirstOrDefault());
     res.Announcements = Announcements(since, true);
     res.Surveys = Surveys(since).ToList();
-    res.QuestLockDates = study["LockDateChanges"].Where(c => At(c["AfterMinutes"]) is var at && at > since && at <= DateTime.UtcNow)
+    res.QuestLockDates = study["LockDateChanges"].Where(c => At(c["AfterMinutes"]) is var at && at > since && at <= Now())
         .Select(c => new LockDateModel { ID = (int)c["SurveyID"], UnlockDate = Day(c["UnlockDaysFromServerStart"]) }).ToList();
     return Json(Ok(new ResultResponse<SyncDataResponse<JObject>> { Result = res }));
 });
@@ -226,7 +232,7 @@ api.MapPost("DataSynchronizations/Save{stream}Data", async (string lab, string s
 {
     var req = await Body<DesertationRequest<JObject>>(r);
     var exists = UserByLogin(lab, req?.UserLogin) != null;
-    if (exists) Keep($"Save{stream}Data", new { Lab = lab, req.UserLogin, ReceivedUtc = DateTime.UtcNow, Rows = req.ListOfItems ?? new() });
+    if (exists) Keep($"Save{stream}Data", new { Lab = lab, req.UserLogin, ReceivedUtc = Now(), Rows = req.ListOfItems ?? new() });
     return Json(Ok(new ResultResponse<DesertationResponse> { Result = new DesertationResponse { UserLoginExist = exists } }));
 });
 
@@ -244,7 +250,7 @@ api.MapPost("Surveys/SaveFile", async (string lab, HttpRequest r) =>
     var saved = Path.Combine(outDir, "files", $"{userSurveyId}_{questionId}_{Path.GetFileName(file.FileName)}");
     Directory.CreateDirectory(Path.GetDirectoryName(saved));
     await using (var fs = File.Create(saved)) await file.CopyToAsync(fs);
-    Keep("Files", new { Lab = lab, UserSurveyID = userSurveyId, QuestionID = questionId, FileType = Field("FileType"), file.FileName, file.Length, SavedAs = saved, ReceivedUtc = DateTime.UtcNow });
+    Keep("Files", new { Lab = lab, UserSurveyID = userSurveyId, QuestionID = questionId, FileType = Field("FileType"), file.FileName, file.Length, SavedAs = saved, ReceivedUtc = Now() });
     return Json(Ok(new ResponseBase()));
 });
 
@@ -252,7 +258,7 @@ api.MapPut("Announcements/installations", async (string lab, HttpRequest r) =>
 {
     var inst = JObject.Parse(await new StreamReader(r.Body).ReadToEndAsync());
     lock (store) Rows("Installations").Where(i => (string)i["InstallationId"] == (string)inst["InstallationId"]).ToList().ForEach(i => i.Remove());
-    inst["Lab"] = lab; inst["ReceivedUtc"] = DateTime.UtcNow;
+    inst["Lab"] = lab; inst["ReceivedUtc"] = Now();
     Keep("Installations", inst);
     return Results.Ok();
 });

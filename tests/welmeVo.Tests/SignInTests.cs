@@ -1,4 +1,7 @@
+using System.Globalization;
+using System.IO;
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using Plugin.Settings;
 using Xunit;
 
@@ -45,6 +48,59 @@ namespace welmeVo.Tests
             Assert.Contains("(disabled)", Shown("button", "Agree").Text);
             // The user is kept only once the terms are agreed.
             Assert.Equal("", CrossSettings.Current.GetValueOrDefault("UserData", ""));
+        }
+
+        [Fact]
+        public void Each_missing_entry_gets_its_alert_and_Spanish_relabels_the_fields()
+        {
+            var logins = Path.Combine(Server.DataDir, "Logins.json");
+            int Posted() => File.Exists(logins) ? JArray.Parse(File.ReadAllText(logins)).Count : 0;
+            int before = Posted();
+            Start();
+            See("Lab 2 - Daily life");
+            void Alert(string text)
+            {
+                Phone.Tap("SIGN IN");
+                Assert.NotNull(Shown("alert", text));
+                Phone.Answer("cancel");
+            }
+            Alert("Please select group.");
+
+            Phone.Pick("Language", "Spanish");
+            foreach (var label in new[] { "Grupo", "Usuario", "Contraseña", "Registrarse" }) Assert.True(Phone.Shows(label), label);
+            Phone.Pick("Language", "English");
+            foreach (var label in new[] { "Group", "Login", "Password", "SIGN IN" }) Assert.True(Phone.Shows(label), label);
+
+            Phone.Pick("Group", "Lab 2 - Daily life");
+            Assert.EndsWith("/lab2/api/", welmeVo.Constants.ApiUrl);
+            Assert.Equal(new[] { "Standard pack", "Intensive pack" }, Shown("picker", "Packs").Options);
+            Alert("Please select pack.");
+            Phone.Pick("Packs", "1");
+            Alert("Login or Password cannot be empty");
+            Phone.Type("Login", "carol");
+            Alert("Login or Password cannot be empty");
+            Assert.Equal(before, Posted());
+        }
+
+        [Fact]
+        public void On_a_Spanish_phone_keeping_English_signs_in_in_English()
+        {
+            var culture = CultureInfo.CurrentUICulture;
+            CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = new CultureInfo("es-ES");
+            try
+            {
+                Start();
+                See("Lab 1 - Sleep and mood");
+                Phone.Pick("Group", "Lab 1 - Sleep and mood");
+                Phone.Pick("Packs", "0");
+                Phone.Type("Login", "bob");
+                Phone.Type("Password", "bob123");
+                Phone.Tap("SIGN IN");
+                See("Agree");
+                Assert.NotNull(Shown("button", "Agree"));
+                Assert.Equal(welmeVo.Models.Enums.LangEnum.En, welmeVo.ViewModel.VMLocator.LoginVM.CurrentUser.SelectedLanguage);
+            }
+            finally { CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = culture; }
         }
     }
 }

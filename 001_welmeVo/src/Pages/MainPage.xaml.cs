@@ -57,6 +57,9 @@ namespace welmeVo.Pages
                 isLoaded = true;
 
                 await VMLocator.SurveyViewModel.LocalDataManager.SyncWithServer(true);
+                // The points of a questionnaire differ from a survey's, so the stored surveys are
+                // read before the progress is counted.
+                await VMLocator.SurveyViewModel.LocalDataManager.LoadLocalSurveys();
                 VMLocator.SurveyViewModel.LoadProgressValues();
 
                 VMLocator.LoginVM.MainPageOnLoaded?.Invoke();

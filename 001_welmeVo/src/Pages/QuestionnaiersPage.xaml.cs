@@ -1,3 +1,4 @@
+using System.Linq;
 using welmeVo.Controls;
 using welmeVo.ViewModel;
 using Xamarin.Forms;
@@ -135,7 +136,8 @@ namespace welmeVo.Pages
     {
       await VMLocator.SurveyViewModel.RapidTapPreventor(async () =>
       {
-        var selectedItem = e.SeletedItem as SurveyDetailResModel;
+        // A stop keeps the questionnaire it was drawn with; the reloaded one says whether it is completed.
+        var selectedItem = VMLocator.SurveyViewModel.Questionaries.FirstOrDefault(q => q.ID == ((SurveyDetailResModel)e.SeletedItem).ID) ?? e.SeletedItem as SurveyDetailResModel;
         VMLocator.SurveyViewModel.NeedSaveResult = !selectedItem.IsCompleted;
         VMLocator.SurveyViewModel.SelectedSurvey = selectedItem;
 

@@ -782,7 +782,8 @@ namespace welmeVo.Utils
                 ID = s.ID,
                 Name = s.Name,
                 Type = s.Type,
-                UnlockDate = s.UnlockDate
+                UnlockDate = s.UnlockDate,
+                HasUnhandledNotifications = HasUnhandledNotificationsForSurvey(s.ID)
             }).ToList();
             MarkCompletedQuestionnaries();
 

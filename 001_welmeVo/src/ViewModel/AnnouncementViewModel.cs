@@ -30,7 +30,7 @@ namespace welmeVo.ViewModel
             }
         }
 
-        public List<int> UnreadAnnouncementIds
+        List<int> UnreadAnnouncementIds
         {
             get
             {
@@ -44,8 +44,6 @@ namespace welmeVo.ViewModel
         }
 
         public int NewAnonncementsCount => UnreadAnnouncementIds.Count;
-
-        public bool IsUnread(AnnouncementModel announcement) => UnreadAnnouncementIds.Contains(announcement.ID);
 
         public void AddNewUnreadAnnouncementId(int id)
         {

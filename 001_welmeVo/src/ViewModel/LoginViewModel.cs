@@ -34,6 +34,8 @@ namespace welmeVo.ViewModel
                 CurrentUser = JsonConvert.DeserializeObject<UserModel>(userSettings);
                 AppCenter.SetUserId(CurrentUser.Login);
             }
+            else
+                OnLanguageSelected(); // the language picker starts on English (index 0)
         }
 
         #region Properties

@@ -489,7 +489,8 @@ namespace welmeVo.ViewModel
                         stored.IsHandled = true;
                     notification.IsHandled = true;
                     Preferences.Set("Notifications", JsonConvert.SerializeObject(LocalDataManager.Notifications));
-                    CrossSettings.Current.AddOrUpdateValue(Constants.Notification_ID_FROM_NOTOIFICATION, string.Empty);
+                    if (CrossSettings.Current.GetValueOrDefault(Constants.Notification_ID_FROM_NOTOIFICATION, string.Empty) == notification.Identifier)
+                        CrossSettings.Current.AddOrUpdateValue(Constants.Notification_ID_FROM_NOTOIFICATION, string.Empty);
                 }
 
                 await LocalDataManager.LoadLocalSurveys();

@@ -157,6 +157,9 @@ namespace welmeVo.Droid
         {
             base.OnNewIntent(intent);
             CheckHasClickedNotification(intent);
+            // A reminder tapped while the app runs opens its survey now (App.OnResume does not on Android).
+            if (intent.HasExtra("notificationIdentifier"))
+                App.OpenSurveyPage();
         }
 
         /// <summary>
@@ -208,7 +211,6 @@ namespace welmeVo.Droid
 
         public override void OnBackPressed()
         {
-            base.OnBackPressed();
             Popup.SendBackPressed(base.OnBackPressed);
         }
         private void CreateNsChannels()

@@ -78,9 +78,9 @@ namespace welmeVo.Pages.Views
                 return;
 
 
-            // The answer always starts from 0 each time the view first gets a size, whatever value
-            // the question held; the binding pushes this to the slider and the value label.
-            this.questionObj.Value = 0;
+            // The answer starts from the slider's minimum each time the view first gets a size,
+            // whatever value the question held; the binding pushes this to the slider and the value label.
+            this.questionObj.Value = this.questionObj.Min;
 
             try
             {

@@ -9,6 +9,7 @@ using Android.Runtime;
 using Android.Util;
 using CommonServiceLocator;
 using welmeVo.Droid.Services;
+using welmeVo.Events;
 using welmeVo.Resources;
 using welmeVo.Utils;
 using welmeVo.Utils.LocalDatabase;
@@ -80,6 +81,10 @@ namespace welmeVo.Droid.Utils
             InitSensorTracking();
 
             InitGoogleApiClient();
+
+            var screenFilter = new IntentFilter(ScreenOnOffReceiver.ScreenOnAction);
+            screenFilter.AddAction(ScreenOnOffReceiver.ScreenOffAction);
+            RegisterReceiver(new ScreenOnOffReceiver(db), screenFilter);
 
             desertaionSyncer.Start();
         }
@@ -411,7 +416,8 @@ namespace welmeVo.Droid.Utils
 
         PendingIntent mActivityDetectionPendingIntent;
         /// <summary>
-        /// Created once and cached, so every request uses the same PendingIntent.
+        /// Created once and cached, so every request uses the same PendingIntent. Mutable, so Play
+        /// services can add the detected activities to it (Android 12+).
         /// </summary>
         private PendingIntent ActivityDetectionPendingIntent
         {
@@ -420,7 +426,7 @@ namespace welmeVo.Droid.Utils
                 if (mActivityDetectionPendingIntent == null)
                 {
                     Intent tIntent = new Intent(this, typeof(DetectedActivitiesIntentService));
-                    mActivityDetectionPendingIntent = PendingIntent.GetService(this, 0, tIntent, PendingIntentFlags.Immutable);
+                    mActivityDetectionPendingIntent = PendingIntent.GetService(this, 0, tIntent, PendingIntentFlags.Mutable);
                 }
                 return mActivityDetectionPendingIntent;
             }
