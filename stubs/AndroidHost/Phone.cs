@@ -368,7 +368,7 @@ namespace AndroidHost
             Settle();
         }
 
-        public void Push(IDictionary<string, string> data) { AHost.Push(data); Settle(); }
+        public void Push(IDictionary<string, string> data, string body = null) { AHost.Push(data, body); Settle(); }
         public void Sensor(SensorType type, params float[] values) { AHost.FeedSensor(type, values); Settle(); }
         /// <summary>Lets time pass on the phone's clock: timers and alarms that fall due fire.</summary>
         public void Wait(TimeSpan span) { AHost.AdvanceTime(span); Settle(); }
@@ -380,7 +380,8 @@ namespace AndroidHost
             while (DateTime.UtcNow < end)
             {
                 AHost.RunFor(TimeSpan.FromMilliseconds(100));
-                var now = ScreenText;
+                // A popup waits for the user even while a countdown on it runs: there a change of numbers alone does not count.
+                var now = PopupNavigation.Instance.PopupStack.Count > 0 ? Regex.Replace(ScreenText, @"\d", "") : ScreenText;
                 if (now != last) { last = now; since = DateTime.UtcNow; }
                 else if (DateTime.UtcNow - since > Quiet && (!Busy || Waiting)) return;
             }
@@ -396,7 +397,26 @@ namespace AndroidHost
 
         // ---- the commands of the host's stdin ----
         public const string Help = "tap N|text, type N text, pick N option, slide N value, check N, alert accept|cancel|button, allow, deny, swipe left|right, back, " +
-            "notifications, tapnote N, push key=value..., sensor TYPE values..., location LAT LON, wait SECONDS, pause, resume, offline, online, kill, look, quit";
+            "notifications, tapnote N, push [body=TEXT] key=value..., sensor TYPE values..., location LAT LON, activity TYPE [CONFIDENCE], screen off|on, " +
+            "grant usage, call NUMBER NAME SECONDS [in|out|missed|rejected], sms ADDRESS in|out, app PACKAGE MINUTES, wait SECONDS, pause, resume, reboot, " +
+            "offline, online, kill, look, quit";
+
+        /// <summary>A row the phone keeps (call log, SMS) with the phone's time as its date.</summary>
+        static void AddContent(Android.Net.Uri uri, params (string column, object value)[] cells)
+        {
+            if (!AHost.Content.TryGetValue(uri.ToString(), out var rows)) AHost.Content[uri.ToString()] = rows = new List<Dictionary<string, object>>();
+            rows.Add(cells.Append(("date", AHost.CurrentTimeMillis)).ToDictionary(c => c.column, c => c.value));
+        }
+
+        /// <summary>key=value words; a word without '=' goes on the value before it (push body=Your survey is ready).</summary>
+        static Dictionary<string, string> Pairs(string text)
+        {
+            var pairs = new Dictionary<string, string>(); string key = null;
+            foreach (var word in text.Split(' ', StringSplitOptions.RemoveEmptyEntries))
+                if (word.Contains('=') || key == null) { var kv = word.Split('=', 2); pairs[key = kv[0]] = kv.Length > 1 ? kv[1] : ""; }
+                else pairs[key] += " " + word;
+            return pairs;
+        }
 
         /// <summary>Runs one command line; returns what to tell the user besides the screen (or null).</summary>
         public string Execute(string line)
@@ -406,6 +426,8 @@ namespace AndroidHost
             string Arg(int i) => w.Length > i ? w[i] : throw new ArgumentException("usage: " + Help);
             string Rest(int i) => string.Join(" ", w.Skip(i));
             float F(string s) => float.Parse(s, CultureInfo.InvariantCulture);
+            var a = Rest(1).Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            string A(int i) => a.Length > i ? a[i] : throw new ArgumentException("usage: " + Help);
             switch (w.Length == 0 ? "look" : w[0].ToLowerInvariant())
             {
                 case "look": Settle(); return null;
@@ -420,9 +442,34 @@ namespace AndroidHost
                 case "swipe": Swipe(w.Length > 1 ? w[1] : "left"); return null;
                 case "notifications": return string.Join("\n", Notifications.Select((n, i) => $"{i + 1,3} {n.Value} ({n.Value.ChannelId})").DefaultIfEmpty("(no notifications)"));
                 case "tapnote": TapNotification(Rest(1)); return null;
-                case "push": Push(Rest(1).Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(kv => kv.Split('=', 2)).ToDictionary(kv => kv[0], kv => kv.Length > 1 ? kv[1] : "")); return null;
+                case "push":
+                    var data = Pairs(Rest(1)); data.Remove("body", out var body);
+                    Push(data, body); return null;
                 case "sensor": Sensor(Enum.Parse<SensorType>(Arg(1), true), Rest(2).Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(F).ToArray()); return null;
                 case "location": var ll = Rest(1).Split(' ', StringSplitOptions.RemoveEmptyEntries); AHost.FeedLocation(F(ll[0]), F(ll[1])); Settle(); return null;
+                case "activity":
+                    var kind = typeof(Android.Gms.Location.DetectedActivity).GetField(Arg(1), BindingFlags.Public | BindingFlags.Static | BindingFlags.IgnoreCase);
+                    AHost.FeedActivity(kind != null ? (int)kind.GetValue(null) : int.Parse(Arg(1)), a.Length > 1 ? int.Parse(A(1)) : 100); Settle(); return null;
+                case "screen": AHost.SendBroadcast(new Intent(Arg(1) == "off" ? "android.intent.action.SCREEN_OFF" : "android.intent.action.SCREEN_ON")); Settle(); return null;
+                case "grant" when Arg(1) == "usage": AHost.UsageAccessGranted = true; return "(usage access given in the phone's settings)";
+                case "call":
+                    var callType = a.Length > 3 ? A(3) : "in";
+                    AddContent(Android.Provider.CallLog.Calls.ContentUri, ("number", A(0)), ("name", A(1)), ("duration", long.Parse(A(2))),
+                        ("type", callType == "out" ? Android.Provider.CallLog.Calls.OutgoingType : callType == "missed" ? Android.Provider.CallLog.Calls.MissedType
+                            : callType == "rejected" ? Android.Provider.CallLog.Calls.RejectedType : Android.Provider.CallLog.Calls.IncomingType));
+                    return "(a call in the phone's call log)";
+                case "sms":
+                    AddContent(Android.Provider.Telephony.Sms.ContentUri, ("address", A(0)),
+                        ("type", a.Length > 1 && A(1) == "out" ? Android.Provider.Telephony.TextBasedSmsColumns.MessageTypeSent : Android.Provider.Telephony.TextBasedSmsColumns.MessageTypeInbox));
+                    return "(an SMS in the phone's messages)";
+                case "app":
+                    var used = (long)(double.Parse(A(1), CultureInfo.InvariantCulture) * 60000);
+                    AHost.UsageStats.Add(new Android.App.Usage.UsageStats { PackageName = A(0), FirstTimeStamp = AHost.CurrentTimeMillis - used,
+                        LastTimeStamp = AHost.CurrentTimeMillis, LastTimeUsed = AHost.CurrentTimeMillis, TotalTimeInForeground = used });
+                    return "(the app's use in the phone's usage stats)";
+                case "reboot":
+                    AHost.Shutdown(); EndProcess(); AHost.Boot();
+                    return "(the phone shut down and booted; resume starts the app)";
                 case "wait": Wait(TimeSpan.FromSeconds(double.Parse(Arg(1), CultureInfo.InvariantCulture))); return null;
                 case "pause": Pause(); return null;
                 case "resume": Resume(); return null;

@@ -99,12 +99,10 @@ namespace welmeVo.Tests
             See("You must answer this question.");
             Phone.Tap("Close");
             Choose("Not so good");
-            Phone.SettleLimit = TimeSpan.FromSeconds(3);   // the countdown changes the screen every second
             Phone.Tap("\uf130");
             if (Phone.Waiting) Phone.Answer("allow");      // the microphone, unless granted already
             See("Time Left: 00:1");
             Phone.Tap("Save");
-            Phone.SettleLimit = TimeSpan.FromSeconds(20);
             See("\uf2ed");
             var audio = Vm.CurrentQuestion.AudioFile;
             Assert.True(File.Exists(audio));
@@ -220,7 +218,7 @@ namespace welmeVo.Tests
         }
     
         [Fact]
-        public void Video_diary_plays_the_clip_records_the_selfie_and_a_voice_take_and_uploads_both_files()
+        public void Video_diary_plays_the_clip_records_the_selfie_a_voice_take_and_the_face_while_answering_and_uploads_the_files()
         {
             SignIn();
             Vm.LocalDataManager.Notifications.First(n => n.SurveyID == 3).FireTimeUtc = DateTime.UtcNow.AddMinutes(-1);
@@ -238,9 +236,9 @@ namespace welmeVo.Tests
             var video = Vm.CurrentQuestion.VideoFile;
             Assert.True(File.Exists(video));
             Next("Did the clip make you feel calm?");
+            var faceRecorded = Vm.CurrentQuestion;          // the front camera records while it is answered
             Choose("Yes");
             // Voice: a first take is played, stopped and deleted; the second is kept.
-            Phone.SettleLimit = TimeSpan.FromSeconds(3);
             Phone.Tap("\uf130");
             if (Phone.Waiting) Phone.Answer("allow");
             Phone.Tap("Save");
@@ -251,18 +249,19 @@ namespace welmeVo.Tests
             Assert.Null(Vm.CurrentQuestion.AudioFile);
             Phone.Tap("\uf130");
             Phone.Tap("Save");
-            Phone.SettleLimit = TimeSpan.FromSeconds(20);
             var audio = Vm.CurrentQuestion.AudioFile;
             Forward();
             See("Daily check-in");
+            var face = faceRecorded.VideoFile;
+            Assert.NotNull(face);
 
             var survey = Received("UserSurveys", r => (int)r["SurveyID"] == 3 && (string)r["StartTimeUtcString"] != null);
             Assert.Equal("Yes", (string)survey["Questions"].Last()["SelectedAnswerText"]);
             Phone.EndProcess();
             Start();
-            var files = new[] { 302, 303 }.Select(q => Received("Files", f => (int)f["UserSurveyID"] == (int)survey["Id"] && (int)f["QuestionID"] == q)).ToList();
-            Assert.Equal(new[] { "video", "audio" }, files.Select(f => ((string)f["FileType"]).ToLowerInvariant()).Select(t => t.Contains("vid") ? "video" : "audio"));
-            Assert.True(Gone(video) && Gone(audio));
+            foreach (var (question, type) in new[] { (302, "Video"), (303, "Audio"), (303, "Video") })
+                Received("Files", f => (int)f["UserSurveyID"] == (int)survey["Id"] && (int)f["QuestionID"] == question && (string)f["FileType"] == type);
+            Assert.True(Gone(video) && Gone(audio) && Gone(face));
         }
     
         [Fact]
