@@ -427,7 +427,7 @@ namespace AndroidHost
             string Rest(int i) => string.Join(" ", w.Skip(i));
             float F(string s) => float.Parse(s, CultureInfo.InvariantCulture);
             var a = Rest(1).Split(' ', StringSplitOptions.RemoveEmptyEntries);
-            string A(int i) => a.Length > i ? a[i] : throw new ArgumentException("usage: " + Help);
+            string A(int i, string otherwise = null) => a.Length > i ? a[i] : otherwise ?? throw new ArgumentException("usage: " + Help);
             switch (w.Length == 0 ? "look" : w[0].ToLowerInvariant())
             {
                 case "look": Settle(); return null;
@@ -446,21 +446,21 @@ namespace AndroidHost
                     var data = Pairs(Rest(1)); data.Remove("body", out var body);
                     Push(data, body); return null;
                 case "sensor": Sensor(Enum.Parse<SensorType>(Arg(1), true), Rest(2).Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(F).ToArray()); return null;
-                case "location": var ll = Rest(1).Split(' ', StringSplitOptions.RemoveEmptyEntries); AHost.FeedLocation(F(ll[0]), F(ll[1])); Settle(); return null;
+                case "location": AHost.FeedLocation(F(a[0]), F(a[1])); Settle(); return null;
                 case "activity":
-                    var kind = typeof(Android.Gms.Location.DetectedActivity).GetField(Arg(1), BindingFlags.Public | BindingFlags.Static | BindingFlags.IgnoreCase);
-                    AHost.FeedActivity(kind != null ? (int)kind.GetValue(null) : int.Parse(Arg(1)), a.Length > 1 ? int.Parse(A(1)) : 100); Settle(); return null;
+                    var kind = typeof(Android.Gms.Location.DetectedActivity).GetField(A(0), BindingFlags.Public | BindingFlags.Static | BindingFlags.IgnoreCase);
+                    AHost.FeedActivity(kind != null ? (int)kind.GetValue(null) : int.Parse(A(0)), int.Parse(A(1, "100"))); Settle(); return null;
                 case "screen": AHost.SendBroadcast(new Intent(Arg(1) == "off" ? "android.intent.action.SCREEN_OFF" : "android.intent.action.SCREEN_ON")); Settle(); return null;
                 case "grant" when Arg(1) == "usage": AHost.UsageAccessGranted = true; return "(usage access given in the phone's settings)";
                 case "call":
-                    var callType = a.Length > 3 ? A(3) : "in";
+                    var callType = A(3, "in");
                     AddContent(Android.Provider.CallLog.Calls.ContentUri, ("number", A(0)), ("name", A(1)), ("duration", long.Parse(A(2))),
                         ("type", callType == "out" ? Android.Provider.CallLog.Calls.OutgoingType : callType == "missed" ? Android.Provider.CallLog.Calls.MissedType
                             : callType == "rejected" ? Android.Provider.CallLog.Calls.RejectedType : Android.Provider.CallLog.Calls.IncomingType));
                     return "(a call in the phone's call log)";
                 case "sms":
                     AddContent(Android.Provider.Telephony.Sms.ContentUri, ("address", A(0)),
-                        ("type", a.Length > 1 && A(1) == "out" ? Android.Provider.Telephony.TextBasedSmsColumns.MessageTypeSent : Android.Provider.Telephony.TextBasedSmsColumns.MessageTypeInbox));
+                        ("type", A(1, "in") == "out" ? Android.Provider.Telephony.TextBasedSmsColumns.MessageTypeSent : Android.Provider.Telephony.TextBasedSmsColumns.MessageTypeInbox));
                     return "(an SMS in the phone's messages)";
                 case "app":
                     var used = (long)(double.Parse(A(1), CultureInfo.InvariantCulture) * 60000);
