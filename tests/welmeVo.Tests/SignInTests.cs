@@ -51,6 +51,21 @@ namespace welmeVo.Tests
         }
 
         [Fact]
+        public void Terms_from_a_server_answering_an_error_with_no_body_leave_the_user_on_sign_in()
+        {
+            Start();
+            See("Lab 1 - Sleep and mood");
+            // A lab address the server has no API at: it answers 404 with an empty body.
+            welmeVo.Constants.ApiUrl = Server.Url + "/moved/";
+            bool shown = false;
+            var terms = welmeVo.ViewModel.VMLocator.LoginVM.GetTerms(() => shown = true);
+            Assert.True(Android.Host.RunUntil(() => terms.IsCompleted, System.TimeSpan.FromSeconds(10)));
+            Assert.False(terms.IsFaulted, terms.Exception?.ToString());
+            Assert.False(shown);
+            Assert.NotNull(Shown("button", "SIGN IN"));
+        }
+
+        [Fact]
         public void Each_missing_entry_gets_its_alert_and_Spanish_relabels_the_fields()
         {
             var logins = Path.Combine(Server.DataDir, "Logins.json");

@@ -92,7 +92,8 @@ namespace welmeVo.Services
         }
 
         /// <summary>
-        /// The status code is not checked here; any body that comes back is deserialized.
+        /// The status code is not checked here; any body that comes back is deserialized. An empty
+        /// body, as an error status may have, comes back as a response with Success false.
         /// </summary>
         public async Task<TResponce> Get<TResponce>(string resource) where TResponce : ResponseBase
         {
@@ -109,7 +110,7 @@ namespace welmeVo.Services
                 var httpResponce = await httpClient.GetAsync(urlStr);
                 var responseString = await httpResponce.Content.ReadAsStringAsync();
 
-                response = JsonConvert.DeserializeObject<TResponce>(responseString, dateConverter);
+                response = JsonConvert.DeserializeObject<TResponce>(responseString, dateConverter) ?? response;
                 return response;
             }
             catch (TaskCanceledException ex)
