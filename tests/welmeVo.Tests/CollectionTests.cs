@@ -200,8 +200,10 @@ namespace welmeVo.Tests
             Phone.Sensor(SensorType.Accelerometer, 1, 2, 3);
             Phone.Sensor(SensorType.Accelerometer, 4, 5, 6);
             Phone.Sensor(SensorType.AmbientTemperature, 21.5f);
+            // The step counter gives the steps since boot: its first reading starts the day from 0, a batch of 3 adds 3.
             Phone.Sensor(SensorType.StepCounter, 100);
             Phone.Sensor(SensorType.StepCounter, 101);
+            Phone.Sensor(SensorType.StepCounter, 104);
             AHost.FeedLocation(52.1, 4.3);
             AHost.FeedActivity(Android.Gms.Location.DetectedActivity.Walking, 80);
             AHost.SendBroadcast(new Android.Content.Intent("android.intent.action.SCREEN_OFF"));
@@ -212,10 +214,10 @@ namespace welmeVo.Tests
 
             Kill();
             Open();
-            Assert.True(Until(() => Received("DisplayStatus", "bob").Count == 2 && Received("Activity", "bob").Count == 1 && Received("Steps", "bob").Count == 2
+            Assert.True(Until(() => Received("DisplayStatus", "bob").Count == 2 && Received("Activity", "bob").Count == 1 && Received("Steps", "bob").Count == 3
                 && Received("Accelometers", "bob").Count == 1 && Received("Temps", "bob").Count == 1 && Received("LocationTracking", "bob").Count == 1
                 && Received("Calls", "bob").Count == 2, 40), "rows never arrived");
-            Assert.Equal(new[] { 1, 2 }, Received("Steps", "bob").Select(r => (int)r["Steps"]));
+            Assert.Equal(new[] { 0, 1, 4 }, Received("Steps", "bob").Select(r => (int)r["Steps"]));
             Assert.Equal(1.0, (double)Received("Accelometers", "bob")[0]["X"]);
             Assert.Equal("Walking", (string)Received("Activity", "bob")[0]["Activity"]);
             Assert.Equal(new[] { false, true }, Received("DisplayStatus", "bob").Select(r => (bool)r["IsDisplayOn"]));

@@ -218,8 +218,8 @@ namespace welmeVo.Droid.Utils
 
                 DbStepModel model = new DbStepModel();
                 // The total resets when the UTC date changes, not at local midnight. For example,
-                // a stored total of 41 from an earlier UTC day gives 1, and from the same day
-                // gives 42.
+                // with 3 new steps a stored total of 41 from an earlier UTC day gives 3, and from
+                // the same day gives 44.
                 if (DateTime.UtcNow.Date > todaySteps.DateUtc.Date)
                 {
                     model.Steps = 0;
@@ -228,7 +228,13 @@ namespace welmeVo.Droid.Utils
                 {
                     model.Steps = todaySteps.Steps;
                 }
-                model.Steps++;
+                // The sensor reports the steps since boot, several at a time when batched, and once
+                // more when the listener registers; so the rise since the last reading is added.
+                // The first reading adds nothing, and a lower one (after a reboot) adds itself.
+                int stepCounter = (int)e.Values[0];
+                int lastStepCounter = CrossSettings.Current.GetValueOrDefault("steps_counter_last_reading", -1);
+                model.Steps += lastStepCounter < 0 ? 0 : stepCounter < lastStepCounter ? stepCounter : stepCounter - lastStepCounter;
+                CrossSettings.Current.AddOrUpdateValue("steps_counter_last_reading", stepCounter);
                 model.DateUtc = DateTime.UtcNow;
 
                 todaySteps.DateUtc = DateTime.UtcNow;
