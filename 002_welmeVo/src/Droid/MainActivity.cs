@@ -80,6 +80,12 @@ namespace welmeVo.Droid
             RegisterReceiver(bootOffReciver, new IntentFilter("android.intent.action.ACTION_SHUTDOWN"));
         }
 
+        protected override void OnDestroy()
+        {
+            UnregisterReceiver(bootOffReciver);
+            base.OnDestroy();
+        }
+
         /// <summary>
         /// Three kinds of extras are checked in order; only the first match is handled.
         /// </summary>
@@ -277,6 +283,7 @@ namespace welmeVo.Droid
         }
         protected override void OnElementPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
+            base.OnElementPropertyChanged(sender, e);
             // Percentage and TextColor changes both redraw the circle.
             if (e.PropertyName == ShapeView2.IndicatorPercentageProperty.PropertyName)
             {

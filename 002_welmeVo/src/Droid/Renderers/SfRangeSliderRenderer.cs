@@ -118,6 +118,7 @@ namespace welmeVo.Droid.Renderers
 
         protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
+            base.OnElementPropertyChanged(sender, e);
             // Only changes raised by the Forms slider are mapped. A fresh mapping object per
             // change is enough, because the mapping keeps no state beyond the native control it is
             // handed.
