@@ -175,6 +175,25 @@ namespace welmeVo.Tests
             Assert.True(Gone(audio));
         }
     
+        [Fact]
+        public void Updating_one_question_keeps_the_other_questions_and_answers_of_its_survey()
+        {
+            SignIn();
+            T Done<T>(System.Threading.Tasks.Task<T> task) { Android.Host.RunUntil(() => task.IsCompleted, TimeSpan.FromSeconds(10)); return task.Result; }
+            var db = Vm.LocalDataManager.LocalDb;
+            int Answers() => Done(db.GetTableQueryObj<Utils.LocalDatabase.DbAnswerModel>().Where(a => a.SurveyID == 2).CountAsync());
+            int questions = Done(Vm.LocalDataManager.SurveyRep.GetQuestionsCount(2)), answers = Answers();
+            var question = Done(db.GetTableQueryObj<Utils.LocalDatabase.DbQuestionModel>().Where(q => q.ID == 212).FirstOrDefaultAsync());
+            question.Answers = Done(db.GetTableQueryObj<Utils.LocalDatabase.DbAnswerModel>().Where(a => a.QuestionID == 212).ToListAsync());
+            question.QuestionText = "Which picture matches your day best?";
+
+            Assert.True(Done(Vm.LocalDataManager.SurveyRep.UpdateQuestion(question)));
+            Assert.True(questions > 1);
+            Assert.Equal(questions, Done(Vm.LocalDataManager.SurveyRep.GetQuestionsCount(2)));
+            Assert.Equal(answers, Answers());
+            Assert.Equal("Which picture matches your day best?", Done(Vm.LocalDataManager.SurveyRep.GetQuestionByID(212)).QuestionText);
+        }
+
         /// <summary>Taps the list row that shows the text.</summary>
         void TapRow(string text) { Phone.Screen(); Phone.Items.First(i => i.Label.Contains(text) && i.Row != null).Row(); Phone.Settle(); }
 
@@ -262,6 +281,9 @@ namespace welmeVo.Tests
             foreach (var (question, type) in new[] { (302, "Video"), (303, "Audio"), (303, "Video") })
                 Received("Files", f => (int)f["UserSurveyID"] == (int)survey["Id"] && (int)f["QuestionID"] == question && (string)f["FileType"] == type);
             Assert.True(Gone(video) && Gone(audio) && Gone(face));
+            // The voice answer of the face-recorded question stays marked sent once its video went too.
+            using (var db = new SQLite.SQLiteConnection(Path.Combine(DataDir, "AppSQLite.db3")))
+                Assert.Equal(0, db.ExecuteScalar<int>("select count(*) from DbUSerSurveyQuestions where AudioFile is not null and not IsAudioFileSent"));
         }
     
         [Fact]

@@ -154,9 +154,11 @@ namespace welmeVo.Utils.LocalDatabase
                     await UploadFile(dbUserSurvey, item, UploadFileType.Audio);
                 }
 
+                // A question with both files takes its audio row copy, so the saved video flag
+                // keeps the audio flag just set.
                 foreach (var item in videoQuestions)
                 {
-                    await UploadFile(dbUserSurvey, item, UploadFileType.Video);
+                    await UploadFile(dbUserSurvey, audioQuestions.FirstOrDefault(a => a.ID == item.ID) ?? item, UploadFileType.Video);
                 }
             }
             catch (Exception ex)

@@ -497,10 +497,9 @@ namespace welmeVo.Utils.LocalDatabase
                 var surId = dbQuestion.SurveyID;
                 var qIndex = dbQuestion.Index;
 
-                // These statements delete every answer and question of the whole survey, not just
-                // this one, so only the replaced question is left afterwards.
-                await Db.Connection.ExecuteAsync("DELETE FROM Answers WHERE ID IN(SELECT ID FROM Answers WHERE SurveyID=?) ", surId);
-                await Db.Connection.ExecuteAsync("DELETE FROM Questions WHERE ID IN(SELECT ID FROM Questions WHERE SurveyID=?) ", surId);
+                // Only this question and its answers are deleted; the survey's other questions stay.
+                await Db.Connection.ExecuteAsync("DELETE FROM Answers WHERE ID IN(SELECT ID FROM Answers WHERE QuestionID=?) ", newQuestion.ID);
+                await Db.Connection.ExecuteAsync("DELETE FROM Questions WHERE ID =?", newQuestion.ID);
 
                 newQuestion.SurveyID = surId;
                 newQuestion.Index = qIndex;
@@ -577,7 +576,7 @@ namespace welmeVo.Utils.LocalDatabase
                 {
 
                     var _fileService = ServiceLocator.Current.GetInstance<IFileService>();
-                    var client = new WebClient();
+                    using var client = new WebClient();
                     var localPath = _fileService.CreatePathForNewFile(question.VideoUrl.GetFileNameFromUrl());
                     client.DownloadFile(new Uri(question.VideoUrl), localPath);
                     Preferences.Set(question.VideoUrl, localPath);
