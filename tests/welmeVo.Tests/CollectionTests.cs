@@ -227,6 +227,37 @@ namespace welmeVo.Tests
         }
 
         [Fact]
+        public void A_stopped_upload_timer_ticks_again_once_started_again()
+        {
+            var timer = new welmeVo.Utils.MyTimer { IntervalMilSecond = 50 };
+            int ticks = 0;
+            timer.Tick += (s, e) => ticks++;
+            timer.Start();
+            timer.Stop();
+            timer.Start();
+            Assert.True(Until(() => ticks > 0, 5), "the timer never ticked again");
+            timer.Stop();
+        }
+
+        [Fact]
+        public void A_synchronizer_that_keeps_its_rows_sends_them_once_a_pass()
+        {
+            // A row of a table the service does not send (no temperature sensor), kept after each upload.
+            AHost.UsageAccessGranted = true;
+            SignedIn("alice", "Lab 1 - Sleep and mood");
+            Consent(false);
+            Loaded();
+            var db = welmeVo.ViewModel.VMLocator.SurveyViewModel.LocalDataManager.LocalDb;
+            db.Connection.GetConnection().Insert(new welmeVo.Utils.LocalDatabase.DbTemperatureModel { DateUtc = DateTime.UtcNow, Value = 19.5f });
+            var sync = new welmeVo.Utils.TableSyncronizer<welmeVo.Utils.LocalDatabase.DbTemperatureModel, welmeVo.Models.JsonModels.TemperatureModel>(db, preserveLocalData: true);
+            sync.Start();
+            AHost.RunFor(TimeSpan.FromSeconds(25));
+            sync.Stop();
+            Assert.Single(Received("Temps", "alice"));
+            Assert.Equal(1, LocalRows("Temps"));
+        }
+
+        [Fact]
         public void Shutdown_and_boot_are_recorded_and_restart_the_service_and_reminders()
         {
             AHost.UsageAccessGranted = true;

@@ -29,8 +29,7 @@ namespace welmeVo.Utils
 
         public AudioFileSyncronizer(Database database)
         {
-            // Runs inside the constructor, so changing IntervalInSeconds later has no effect on
-            // the timer.
+            // Set again in Start, so an IntervalInSeconds set after construction takes effect.
             timer.IntervalMilSecond = TimeSpan.FromSeconds(IntervalInSeconds).TotalMilliseconds;
             timer.Tick -= Timer_Tick;
             timer.Tick += Timer_Tick;
@@ -58,6 +57,7 @@ namespace welmeVo.Utils
         public void Start()
         {
             IsRunning = true;
+            timer.IntervalMilSecond = TimeSpan.FromSeconds(IntervalInSeconds).TotalMilliseconds;
 
             // Runs a pass at once; the timer starts when the pass returns.
             Sync();

@@ -18,21 +18,16 @@ namespace welmeVo.Utils
         {
             try
             {
-                // After Stop, the next Start call sees the cancelled source, clears it and ends
-                // the cycle instead of scheduling again.
-                if (cancelToken != null && cancelToken.IsCancellationRequested)
-                {
-                    IsStarted = false;
-                    cancelToken = null;
-                    return;
-                }
                 IsStarted = true;
-                cancelToken = new CancellationTokenSource();
+                var token = cancelToken = new CancellationTokenSource();
                 // IntervalMilSecond is truncated to int; Stop makes this throw, and the empty
                 // catch ends the loop silently.
-                await Task.Delay((int)IntervalMilSecond, cancelToken.Token);
+                await Task.Delay((int)IntervalMilSecond, token.Token);
                 Tick?.Invoke(this, EventArgs.Empty);
-                Start();
+                // A Stop during Tick ends the cycle instead of scheduling again; a later Start
+                // begins a new one.
+                if (!token.IsCancellationRequested)
+                    Start();
             }
             catch (Exception)
             {

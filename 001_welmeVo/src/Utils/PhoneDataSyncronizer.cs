@@ -29,8 +29,7 @@ namespace welmeVo.Utils
         public PhoneDataSyncronizer(string id)
         {
             this._id = id;
-            // Runs inside the constructor, so setting IntervalInSeconds afterwards does not change
-            // the 120-second timer.
+            // Set again in Start, so an IntervalInSeconds set after construction takes effect.
             timer.IntervalMilSecond = TimeSpan.FromSeconds(IntervalInSeconds).TotalMilliseconds;
             timer.Tick -= Timer_Tick;
             timer.Tick += Timer_Tick;
@@ -58,6 +57,7 @@ namespace welmeVo.Utils
         public void Start()
         {
             IsRunning = true;
+            timer.IntervalMilSecond = TimeSpan.FromSeconds(IntervalInSeconds).TotalMilliseconds;
 
             Sync();
         }
@@ -105,8 +105,7 @@ namespace welmeVo.Utils
 
                             await SendItems(table);
 
-                            // Only the first batch is awaited, so the flag clears while later
-                            // batches may still be sending.
+                            // Every batch is awaited, so the flag clears once all were sent.
                             isSyncing = false;
                         }
                     }
@@ -169,7 +168,7 @@ namespace welmeVo.Utils
                     if (items.Any())
                     {
                         await Task.Delay(5000);
-                        SendItems(items);
+                        await SendItems(items);
                     }
                 }
                 else

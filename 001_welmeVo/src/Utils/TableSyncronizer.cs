@@ -189,11 +189,13 @@ namespace welmeVo.Utils
                                 Console.WriteLine($"SYNC METHOD Failed {entityName} {requestModel.GetType()}");
                             }
 
-                            // Waits 10 seconds, then runs again right away so a backlog drains in
-                            // successive batches without waiting for the timer.
+                            // Waits 10 seconds, then runs again right away when the batch was
+                            // removed, so a backlog drains in successive batches without waiting
+                            // for the timer; rows still stored wait for the timer.
                             await Task.Delay(10000);
                             isSyncing = false;
-                            Sync();
+                            if (resultObj.Success && resultObj.Result.UserLoginExist && !PreserveLocalData)
+                                Sync();
 
                             
 
