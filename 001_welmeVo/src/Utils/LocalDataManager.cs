@@ -291,11 +291,13 @@ namespace welmeVo.Utils
                 var userId = VMLocator.LoginVM.CurrentUser.ID;
 
                 // This flag stops a second sync from starting while one is still awaiting the
-                // server. It is cleared only at the end of this lambda.
+                // server. It is cleared when this lambda ends, also by an exception.
                 if (isSyncing)
                     return;
 
                 isSyncing = true;
+                try
+                {
 
                 // A delta sync runs only once all four first-load flags are set. Until then every
                 // call goes through GetAllData, which fetches only the parts whose flag is still
@@ -335,15 +337,15 @@ namespace welmeVo.Utils
                         // UpdateQuestionnariesLockDate only changes surveys already stored in the
                         // local table, so an unlock date for a survey that arrives in this same
                         // response would otherwise find no row.
-                        await UpdateDbSurveys(res.Result.Surveys);
+                        bool surveysSyncRes = await UpdateDbSurveys(res.Result.Surveys);
                         bool unclockSyncRes = await UpdateQuestionnariesLockDate(res.Result.QuestLockDates);
 
                         USurRep.EnsureUserProgressIsSync(res.Result);
 
-                        // The last sync date moves forward only when the unlock dates were stored.
-                        // If that step fails, the next sync asks again from the previous date and
-                        // gets the same changes.
-                        if (unclockSyncRes)
+                        // The last sync date moves forward only when the surveys and the unlock
+                        // dates were stored. If either step fails, the next sync asks again from
+                        // the previous date and gets the same changes.
+                        if (surveysSyncRes && unclockSyncRes)
                         {
                             SaveLastSyncDate(res.ServerDateUtc);
                         }
@@ -360,7 +362,7 @@ namespace welmeVo.Utils
 
                     try
                     {
-                        ReloadNotifications();
+                        await ReloadNotifications();
                     }
                     catch (NotificationReloadException)
                     {
@@ -376,7 +378,12 @@ namespace welmeVo.Utils
                     await GetAllData(userId, withLoadingIndicator);
                     isFirstTimeLoad = false;
                 }
-                isSyncing = false;
+                }
+                finally
+                {
+                    isFirstTimeLoad = false;
+                    isSyncing = false;
+                }
             });
         }
 
@@ -830,7 +837,8 @@ namespace welmeVo.Utils
                     if(Connectivity.NetworkAccess == NetworkAccess.Internet)
                     {
                         var setupData = await VMLocator.SurveyViewModel.GetList<ResultResponse<StudySetupModel>>($"SetupData/GetSetupDataApi?packId={VMLocator.LoginVM.CurrentUser.Pack.ID}", false, true);
-                        notifications = setupData.Result.Notifications;
+                        if (setupData.Success)
+                            notifications = setupData.Result.Notifications;
                         notificationCount = notifications.Count();
                     }
                     else

@@ -121,9 +121,9 @@ namespace welmeVo.Utils.LocalDatabase
             
         }
 
-        public void UpdateUsSur(DbUserSurveyModel item)
+        public async Task UpdateUsSur(DbUserSurveyModel item)
         {
-            Db.UpdateItemAsync(item);
+            await Db.UpdateItemAsync(item);
         }
 
 
@@ -187,7 +187,7 @@ namespace welmeVo.Utils.LocalDatabase
             CrossSettings.Current.AddOrUpdateValue("UserProgresses", itemsString);
 
             await Db.UpdateAllItemsAsync(dbItemsToSave);
-            DeleteAllAsync(usItemsToDelete);
+            await DeleteAllAsync(usItemsToDelete);
 
             // Media upload runs here only on iOS.
             if (Device.RuntimePlatform == Device.iOS)
@@ -198,10 +198,7 @@ namespace welmeVo.Utils.LocalDatabase
            
         }
 
-        /// <summary>
-        /// Async void, so callers cannot await completion or see failures.
-        /// </summary>
-        private async void DeleteAllAsync(List<DbUserSurveyModel> usItemsToDelete)
+        private async Task DeleteAllAsync(List<DbUserSurveyModel> usItemsToDelete)
         {
             foreach (var usItem in usItemsToDelete)
             {
