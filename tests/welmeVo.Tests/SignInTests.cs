@@ -1,3 +1,4 @@
+using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -101,6 +102,30 @@ namespace welmeVo.Tests
                 Assert.Equal(welmeVo.Models.Enums.LangEnum.En, welmeVo.ViewModel.VMLocator.LoginVM.CurrentUser.SelectedLanguage);
             }
             finally { CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = culture; }
+        }
+
+        [Fact]
+        public void In_summer_time_the_sign_in_sends_the_phones_offset_of_the_day()
+        {
+            // The phone is in a zone whose daylight saving time is in effect now (in one hemisphere or the other).
+            var zone = new[] { "Europe/Madrid", "Australia/Sydney" }.Select(TimeZoneInfo.FindSystemTimeZoneById).First(z => z.IsDaylightSavingTime(DateTime.UtcNow));
+            var tz = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", zone.Id);
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                Start();
+                See("Lab 2 - Daily life");
+                Phone.Pick("Group", "Lab 2 - Daily life");
+                Phone.Pick("Packs", "0");
+                Phone.Type("Login", "carol");
+                Phone.Type("Password", "carol123");
+                Phone.Tap("SIGN IN");
+                See("Agree");
+                var login = JArray.Parse(File.ReadAllText(Path.Combine(Server.DataDir, "Logins.json"))).Last(l => (string)l["Login"] == "carol");
+                Assert.Equal(zone.GetUtcOffset(DateTime.UtcNow).ToString(), (string)login["TimeZoneUtcOffsetString"]);
+            }
+            finally { Environment.SetEnvironmentVariable("TZ", tz); TimeZoneInfo.ClearCachedData(); }
         }
     }
 }

@@ -318,7 +318,7 @@ namespace welmeVo.ViewModel
                         Password = Password,
                         DeviceToken = CrossSettings.Current.GetValueOrDefault(Constants.PUSH_DEVICE_TOKEN_KEY, string.Empty),
                         Platform = platformInfoService.OS == "iOS" ? "iOS" : "Android",
-                        TimeZoneUtcOffsetString = TimeZoneInfo.Local.BaseUtcOffset.ToString(),
+                        TimeZoneUtcOffsetString = TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).ToString(),
                         PackId = SelectedPack.ID
                     }, false, true);
 
@@ -400,13 +400,13 @@ namespace welmeVo.ViewModel
         /// When terms are already loaded, onComplete runs immediately. If the request fails,
         /// onComplete is never called, so the caller does not navigate.
         /// </summary>
-        public async Task GetTerms(Action onComplete = null)
+        public async Task GetTerms(Func<Task> onComplete = null)
         {
             if (TermsAbout.IsLoaded)
             {
-                // The callback is invoked but not awaited. When it wraps an async lambda, GetTerms
-                // returns before that work finishes.
-                onComplete?.Invoke();
+                // The callback is awaited, so GetTerms returns once that work finishes.
+                if (onComplete != null)
+                    await onComplete();
                 return;
             }
 
@@ -415,7 +415,8 @@ namespace welmeVo.ViewModel
             if(termsResult.Success)
             {
                 TermsAbout = termsResult.Result;
-                onComplete?.Invoke();
+                if (onComplete != null)
+                    await onComplete();
             }
         }
 

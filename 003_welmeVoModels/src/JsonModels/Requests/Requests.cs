@@ -5,7 +5,8 @@ using welmeVo.Models.JsonModels.Responses;
 namespace welmeVo.Models.JsonModels.Requests
 {
     /// <summary>
-    /// Body of User/Login. TimeZoneUtcOffsetString is the phone's base UTC offset, e.g. "-05:00:00".
+    /// Body of User/Login. TimeZoneUtcOffsetString is the phone's current UTC offset, daylight saving
+    /// included, e.g. "-05:00:00".
     /// </summary>
     public class LoginRequest
     {
