@@ -830,8 +830,9 @@ namespace welmeVo.Utils
                 }
 
                 // The server is asked only when nothing is stored locally. Without internet, or
-                // when the server also returns none, the method throws NotificationReloadException
-                // and leaves the reload date unchanged, so the next call tries again.
+                // when the server call fails or also returns none, the method throws
+                // NotificationReloadException and leaves the reload date unchanged, so the next
+                // call tries again.
                 if (!notifications.Any())
                 {
                     if(Connectivity.NetworkAccess == NetworkAccess.Internet)
