@@ -59,7 +59,7 @@ namespace welmeVo.Tests
             // A lab address the server has no API at: it answers 404 with an empty body.
             welmeVo.Constants.ApiUrl = Server.Url + "/moved/";
             bool shown = false;
-            var terms = welmeVo.ViewModel.VMLocator.LoginVM.GetTerms(() => shown = true);
+            var terms = welmeVo.ViewModel.VMLocator.LoginVM.GetTerms(() => { shown = true; return System.Threading.Tasks.Task.CompletedTask; });
             Assert.True(Android.Host.RunUntil(() => terms.IsCompleted, System.TimeSpan.FromSeconds(10)));
             Assert.False(terms.IsFaulted, terms.Exception?.ToString());
             Assert.False(shown);
