@@ -151,7 +151,12 @@ namespace welmeVo.Tests
             Next("Which picture matches");
             Choose("Cloudy day");                                               // 12 single image
             Next("Which of these did you see");
-            Choose("Trees"); Choose("Sea");                                     // 13 multi image
+            Choose("Trees"); Choose("Sea"); Choose("Other");                    // 13 multi image, with "Other" text
+            Phone.Type(Items<Entry>().Last().N.ToString(), "Birds");
+            See("5/50");
+            Next("cups of coffee");
+            Phone.Tap("backImg.png");                                           // back: the choices stay
+            See("Which of these did you see");
             Next("cups of coffee");
             Phone.Type(Items<Entry>().Last().N.ToString(), "3");                // 14 number, the last question
             Forward();
@@ -162,7 +167,7 @@ namespace welmeVo.Tests
             var survey = Received("UserSurveys", r => r.ToString().Contains("Gardening"));
             var answers = survey["Questions"].ToDictionary(q => (int)q["ID"], q => (string)q["SelectedAnswerText"]);
             Assert.Equal(new[] { 201, 220, 221, 202, 203, 204, 205, 206, 207, 208, 209, 210, 211, 212, 213, 214 }, answers.Keys);
-            Assert.Equal(new[] { "Not so good", "Too much work", "6", "Work;Gardening", "3,4", "7", "5", "07:30", "07:45", "2", "30", "Nice day", "Quite a bit", "Cloudy day", "Trees;Sea", "3" }, answers.Values);
+            Assert.Equal(new[] { "Not so good", "Too much work", "6", "Work;Gardening", "3,4", "7", "5", "07:30", "07:45", "2", "30", "Nice day", "Quite a bit", "Cloudy day", "Trees;Sea;Birds", "3" }, answers.Values);
             Assert.Equal(2, (int)survey["SurveyID"]);
             Assert.True((bool)survey["IsInitiatedByNotification"] == false && (string)survey["NotificationName"] == "Check-in");
             Received("UserProgress", p => ((string)p["SurveysIDsString"]).Contains("2"));
@@ -279,6 +284,9 @@ namespace welmeVo.Tests
             Next("What have you done today?");     // rule *:2
             Choose("Met friends");
             Next("Tap the cell");                  // no rule: the next in order
+            Phone.Tap("backImg.png");              // back: the choice stays
+            See("What have you done today?");
+            Next("Tap the cell");
             Phone.Pick(Items<Controls.CrosshairGridContainer>()[0].N.ToString(), "1,5");
             foreach (var q in new[] { "How stressed", "How well did you sleep", "When did you wake up", "How long did you sleep", "How many hours", "How many minutes", "Anything else" })
                 Next(q);                           // the sliders, time and durations hold an answer from the start

@@ -275,6 +275,7 @@ namespace welmeVo.Controls
                     TextColor = (Color)Application.Current.Resources["AppFontColor"],
                     FontFamily = "Bariol"
                 };
+                entry.TextChanged += Entry_TextChanged;
 
                 entry.Opacity = 0;
                 Grid.SetRow(entry, row + 1);
@@ -284,12 +285,16 @@ namespace welmeVo.Controls
             }
             // Runs the tap path for each answer already marked selected, so the picture and the
             // other-entry match the model. This must come after the entry is created, because
-            // SetEntryVisibility uses it.
+            // SetEntryVisibility uses it. The answer is unmarked first, so the tap selects it in
+            // multi-select too; an answer without a picture has no button and is left as it is.
             foreach (var ans in list)
             {
                 if (ans.IsSelected)
                 {
                     var btn = Children.OfType<TaggedButton>().FirstOrDefault(b => b.BindingContext == ans);
+                    if (btn == null)
+                        continue;
+                    ans.IsSelected = false;
                     ChangeVisualState(btn);
                 }
             }
@@ -344,9 +349,11 @@ namespace welmeVo.Controls
                 {
                     if (item.IsSelected)
                     {
-                        var control2 = Children.OfType<TaggedButton>().FirstOrDefault(b => b.BindingContext == item).Tag as CachedImage;
+                        // An answer without a picture has no button, so no picture to change.
+                        var control2 = Children.OfType<TaggedButton>().FirstOrDefault(b => b.BindingContext == item)?.Tag as CachedImage;
                         item.IsSelected = false;
-                        SetSelectionStateImage(control2, item);
+                        if (control2 != null)
+                            SetSelectionStateImage(control2, item);
                         SetEntryVisibility(item);
                     }
                 }

@@ -189,12 +189,13 @@ namespace welmeVo.Controls
 
             // Preselection runs only after every button exists. In single-select mode, selecting
             // the first preselected answer clears the others first, so only that one stays
-            // selected.
+            // selected. The answer is unmarked first, so the tap selects it in multi-select too.
             foreach (var ans in viewModels)
             {
                 if (ans.IsSelected)
                 {
                     TaggedButton btn = Children.OfType<TaggedButton>().FirstOrDefault(b => b.BindingContext == ans);
+                    ans.IsSelected = false;
                     ChangeVisualState(btn);
                 }
             }
