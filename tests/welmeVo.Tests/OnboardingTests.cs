@@ -120,6 +120,40 @@ namespace welmeVo.Tests
         }
 
         [Fact]
+        public void Tutorial_video_closed_while_it_loads_leaves_no_busy_flag_and_no_hold_on_the_next_video()
+        {
+            var step = MediaManagerImplementation.StepDelay;
+            MediaManagerImplementation.StepDelay = TimeSpan.FromSeconds(5);
+            try
+            {
+                SignIn("alice");
+                See("[allow]");
+                Phone.Answer("allow");
+                foreach (var row in TermRows()) Phone.Tap(row);
+                Phone.SettleLimit = TimeSpan.FromMilliseconds(200);
+                Phone.Tap("Agree");
+                See("Loading...");
+                Phone.Tap("cross.svg");
+                Assert.NotEqual(MediaManager.Player.MediaPlayerState.Playing, CrossMediaManager.Current.State);
+                Phone.SettleLimit = TimeSpan.FromSeconds(20);
+                See("slide 1/6");
+                Assert.False(VMLocator.LoginVM.IsBusy);
+                for (int i = 0; i < 5; i++) Phone.Swipe("left");
+                Phone.Tap("screen06.png");
+                See("This is a practice question");
+                Phone.Tap("backImg.png");
+                Home("Questionnaires");
+
+                // The video tutorial from About plays to its end and closes by itself.
+                Phone.Tap("About");
+                Phone.Tap("Video tutorial");
+                See("Last data update:", 40);
+                Assert.DoesNotContain(typeof(welmeVo.Pages.TutorialPages.VideoPage), Stack());
+            }
+            finally { MediaManagerImplementation.StepDelay = step; Phone.SettleLimit = TimeSpan.FromSeconds(20); }
+        }
+
+        [Fact]
         public void Practice_survey_comes_after_the_slides_over_the_main_page_and_keeps_no_answers()
         {
             ToPracticeSurvey();

@@ -268,6 +268,28 @@ namespace welmeVo.Tests
                 Received("Files", f => (int)f["UserSurveyID"] == (int)survey["Id"] && (int)f["QuestionID"] == question && (string)f["FileType"] == type);
             Assert.True(Gone(video) && Gone(audio) && Gone(face));
         }
+
+        [Fact]
+        public void A_clip_left_while_it_loads_does_not_move_the_next_question_on_when_it_ends()
+        {
+            SignIn();
+            Vm.LocalDataManager.Notifications.First(n => n.SurveyID == 3).FireTimeUtc = DateTime.UtcNow.AddMinutes(-1);
+            Phone.Tap("Surveys");
+            See("surStar.png");
+            var step = MediaManager.MediaManagerImplementation.StepDelay;
+            MediaManager.MediaManagerImplementation.StepDelay = TimeSpan.FromSeconds(1);
+            Phone.SettleLimit = TimeSpan.FromMilliseconds(200);
+            try
+            {
+                Phone.Tap("Video diary");
+                See("Watch this short clip");
+                Next("Record a short selfie video");
+                Android.Host.RunFor(TimeSpan.FromSeconds(8));      // the clip loads, plays and ends meanwhile
+                Assert.False(Phone.Shows("You must answer this question."), Phone.ScreenText);
+                Assert.Equal(302, Vm.CurrentQuestion.ID);
+            }
+            finally { MediaManager.MediaManagerImplementation.StepDelay = step; Phone.SettleLimit = TimeSpan.FromSeconds(20); }
+        }
     
         [Fact]
         public void Answers_pick_the_next_question_back_drops_an_answer_a_confirmed_skip_is_sent_and_a_finishing_answer_ends()

@@ -53,8 +53,8 @@ namespace welmeVo.Pages.TutorialPages
             {
                 VMLocator.LoginVM.IsBusy = false;
 
-                // The close button may fire before playback starts; when it later reaches Playing,
-                // it is stopped and the page's handlers are detached.
+                // A closed page has detached its handlers; should a Playing state still reach it,
+                // playback is stopped and the handlers are detached.
                 if (isClosed)
                 {
                     CrossMediaManager.Current.Stop();
@@ -110,21 +110,18 @@ namespace welmeVo.Pages.TutorialPages
 
         void btnClose_Clicked(object sender, EventArgs e)
         {
-            // Handlers are detached here only while playing; otherwise they stay attached until a
-            // later Playing state sees isClosed.
-            if (player.State == MediaPlayerState.Playing)
-            {
-                CrossMediaManager.Current.MediaItemFinished -= Current_MediaItemFinished;
-                CrossMediaManager.Current.StateChanged -= Current_StateChanged;
-            }
+            // Handlers are detached in every state: Stop also ends a video still loading, and
+            // after a failure no Playing state comes that would detach them.
+            CrossMediaManager.Current.MediaItemFinished -= Current_MediaItemFinished;
+            CrossMediaManager.Current.StateChanged -= Current_StateChanged;
 
-            // Set before Stop so that a Playing state raised after the tap stops playback again
-            // and detaches the handlers.
             isClosed = true;
 
             CrossMediaManager.Current.Stop();
             ExitPage();
 
+            // A close before Playing would otherwise leave the shared overlay on.
+            VMLocator.LoginVM.IsBusy = false;
             VMLocator.LoginVM.LoadingText = "Loading...";
         }
     }

@@ -20,7 +20,7 @@ namespace welmeVo.Pages.Views {
 
         /// <summary>
         /// Any finished item advances the survey, so a video reaching its end counts as the answer;
-        /// the handler is subscribed in the constructor and never removed here.
+        /// the handler is subscribed in the constructor and removed when the view disappears.
         /// </summary>
         void Current_MediaItemFinished(object sender, MediaManager.Media.MediaItemEventArgs e) => VMLocator.SurveyViewModel.NextQuestion(null);
 
@@ -41,6 +41,7 @@ namespace welmeVo.Pages.Views {
         }
 
         public void ViewWillDisappear() {
+            CrossMediaManager.Current.MediaItemFinished -= Current_MediaItemFinished;
             // Assigning a fresh object before null forces a binding change even when the context
             // is already null.
             BindingContext = new object();
