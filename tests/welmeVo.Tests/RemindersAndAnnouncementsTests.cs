@@ -248,6 +248,14 @@ namespace welmeVo.Tests
             Phone.Tap("backImg.png");
             See("About");
 
+            // An id that is not a number names no announcement: the page opens and closes, and the app goes on.
+            Phone.Pause();
+            AHost.Push(new Dictionary<string, string> { ["action"] = "announcement", ["id"] = "news" }, "More news");
+            Phone.TapNotification("More news");
+            Phone.Tap("backImg.png");
+            See("About");
+            Assert.Empty(Phone.Errors);
+
             // A new token is registered at the next start.
             AHost.NewPushToken("fcm-renewed");
             AndroidHost.Phone.EndProcess();

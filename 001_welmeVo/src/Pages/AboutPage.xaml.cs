@@ -133,14 +133,21 @@ namespace welmeVo.Pages
             base.OnAppearing();
             // The sync runs only on the first appearance of this page instance, so coming back
             // from a tutorial page does not sync again. The flag is set only after the sync
-            // finishes, so if it throws, the next appearance tries again.
+            // finishes, so if it throws, the error is reported and the next appearance tries again.
             if (!isSynced)
             {
-                await VMLocator.SurveyViewModel.LocalDataManager.SyncWithServer(true);
-                // Progress values are loaded after the sync has been awaited, so they are read
-                // from the freshly synced local data.
-                VMLocator.SurveyViewModel.LoadProgressValues();
-                isSynced = true;
+                try
+                {
+                    await VMLocator.SurveyViewModel.LocalDataManager.SyncWithServer(true);
+                    // Progress values are loaded after the sync has been awaited, so they are read
+                    // from the freshly synced local data.
+                    VMLocator.SurveyViewModel.LoadProgressValues();
+                    isSynced = true;
+                }
+                catch (Exception ex)
+                {
+                    Crashes.TrackError(new Exception("Error Syncing on About page", ex));
+                }
             }
         }
 
@@ -209,6 +216,7 @@ namespace welmeVo.Pages
             string bootOnServCompleted = CrossSettings.Current.GetValueOrDefault("BootOnServiceCompleted", "NotFound");
             string bootOnNotCompleted = CrossSettings.Current.GetValueOrDefault("BootOnNotificationsCompleted", "NotFound");
             DisplayAlert("Debug", "BootOnReceived: " + bootOnReceived + 
+                " \nBootOnAction: " + bootOnComplete +
                 " \nBootOnServiceStarted: " + bootOnServStarted + 
                 " \nBootOnServiceCompleted: " + bootOnServCompleted +
                 " \nBootOnNotificationsStarted: " + bootOnNotStarted +

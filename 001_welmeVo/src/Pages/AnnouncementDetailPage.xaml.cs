@@ -8,6 +8,7 @@ using welmeVo.Models.JsonModels.Responses;
 using welmeVo.Pages.Views.ControlTemplates;
 using welmeVo.ViewModel;
 using Plugin.Settings;
+using Microsoft.AppCenter.Crashes;
 
 namespace welmeVo.Pages
 {
@@ -116,12 +117,19 @@ namespace welmeVo.Pages
 					CrossSettings.Current.AddOrUpdateValue(Constants.AnnounID_From_RemoteNOTOIFICATION, string.Empty);
 
 					// The pushed announcement may not be stored locally yet, so the sync must
-					// finish before it is looked up.
-					await VMLocator.SurveyViewModel.LocalDataManager.SyncWithServer(true);
+					// finish before it is looked up; if it fails, the stored ones are searched.
+					try
+					{
+						await VMLocator.SurveyViewModel.LocalDataManager.SyncWithServer(true);
+					}
+					catch (Exception ex)
+					{
+						Crashes.TrackError(new Exception("Error Syncing for a pushed announcement", ex));
+					}
 
-					// int.Parse throws on a value that is not a number; the setting is already
-					// cleared by then.
-					var id = int.Parse(annouId);
+					// A value that is not a number gives 0, which names no announcement; the setting
+					// is already cleared by then.
+					int.TryParse(annouId, out var id);
 
 					var currentAnnou = VMLocator.SurveyViewModel.LocalDataManager.Announcements.FirstOrDefault(a => a.ID == id);
 

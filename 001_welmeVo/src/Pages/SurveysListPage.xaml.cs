@@ -131,7 +131,10 @@ namespace welmeVo.Pages
                     // SurveySessionPage is created.
                     VMLocator.SurveyViewModel.NeedSaveResult = true;
                     VMLocator.SurveyViewModel.LastNotificationSelected = notification;
-                    VMLocator.SurveyViewModel.SelectedSurvey.NotificationReceivedTime = notification.FireTimeUtc;
+                    if (notification != null)
+                    {
+                        VMLocator.SurveyViewModel.SelectedSurvey.NotificationReceivedTime = notification.FireTimeUtc;
+                    }
 
                     selectedSurvey.IsInitiatedByNotification = false;
                 }
