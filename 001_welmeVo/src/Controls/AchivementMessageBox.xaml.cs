@@ -19,6 +19,7 @@ namespace welmeVo.Controls
         double circleWH;
         double xOffset;
         double backgroundImageHeight;
+        TransparentButton transButt;
 
         bool _isOpen;
         public bool IsOpen
@@ -125,7 +126,10 @@ namespace welmeVo.Controls
             double x = imgWidth * xProportnal + xOffset;
             double y = backgroundImageHeight * yProportnal;
 
-            var transButt = new TransparentButton();
+            // The button of an earlier Show is replaced, not stacked.
+            if (transButt != null)
+                rootLayout.Children.Remove(transButt);
+            transButt = new TransparentButton();
             transButt.Clicked += Button_Clicked;
             AbsoluteLayout.SetLayoutFlags(transButt, AbsoluteLayoutFlags.None);
             AbsoluteLayout.SetLayoutBounds(transButt, new Rectangle(x, y, circleWH, circleWH));

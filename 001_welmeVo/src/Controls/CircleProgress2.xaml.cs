@@ -78,12 +78,11 @@ namespace welmeVo.Controls
             }
         }
         /// <summary>
-        /// Returns the score label's size, which is 1.3 times what was set, so reading and
-        /// re-setting the same value grows the text each time; 10 becomes 13, then 16.9.
+        /// Returns the caption's size, which is the value that was set.
         /// </summary>
         public double FontSize
         {
-            get { return lblScore.FontSize; }
+            get { return lbl.FontSize; }
             set
             {
                 if (FontSize == value) return;
@@ -188,8 +187,11 @@ namespace welmeVo.Controls
             // animate.
             if (val > 0)
             {
-                // The short wait lets the screen appear before counting starts.
+                // The short wait lets the screen appear before counting starts; a value set
+                // meanwhile takes over.
                 await Task.Delay(400);
+                if (IndicatorValue != val)
+                    return;
                 // Counts from 1 up to val over 3 seconds; committing under the same "indicator"
                 // name replaces a running count-up.
                 new Animation(v =>
@@ -201,6 +203,7 @@ namespace welmeVo.Controls
             }
             else
             {
+                this.AbortAnimation("indicator");
                 lblScore.Text = val + UnitString;
                 circleProgress.IndicatorPercentage = 0;
             }

@@ -87,7 +87,8 @@ namespace welmeVo.Controls
         private static void OnImage1Changed(BindableObject bindable, object oldvalue, object newvalue) => (bindable as SliderEqView).Image1Changed(bindable, oldvalue, newvalue);
         private void Image1Changed(BindableObject bindable, object oldvalue, object newvalue)
         {
-            // Changes that arrive while no BindingContext is attached are not copied to img1.
+            // Changes that arrive while no BindingContext is attached are copied to img1 once
+            // one is (OnBindingContextChanged).
             if (bindable.BindingContext is null)
                 return;
             // Uses ImageSource's implicit conversion from string.
@@ -104,6 +105,16 @@ namespace welmeVo.Controls
         public SliderEqView()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Images set while no BindingContext was attached are shown once one is.
+        /// </summary>
+        protected override void OnBindingContextChanged()
+        {
+            base.OnBindingContextChanged();
+            Image1Changed(this, null, Image1);
+            Image2Changed(this, null, Image2);
         }
 
         /// <summary>

@@ -18,11 +18,11 @@ namespace welmeVo.Controls
                    BindableProperty.Create(nameof(Minimum), typeof(double), typeof(SliderView), Double.MinValue, BindingMode.OneWay, null, null, null, null);
 
         /// <summary>
-        /// Minimum and Maximum both default to Double.MinValue. Until Maximum is set, the plus
-        /// button changes nothing: from 0, the step to 1 is above the limit.
+        /// Minimum defaults to Double.MinValue and Maximum to Double.MaxValue, so until they are
+        /// set the buttons step without a limit.
         /// </summary>
         public static readonly BindableProperty MaximumProperty =
-                    BindableProperty.Create(nameof(Maximum), typeof(double), typeof(SliderView), Double.MinValue, BindingMode.OneWay, null, null, null, null);
+                    BindableProperty.Create(nameof(Maximum), typeof(double), typeof(SliderView), Double.MaxValue, BindingMode.OneWay, null, null, null, null);
 
       
 

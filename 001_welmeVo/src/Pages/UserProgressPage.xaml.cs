@@ -187,7 +187,7 @@ namespace welmeVo.Pages
             }
             catch
             {
-                bgImg2.Opacity = 1.0;
+                bgImg2.Opacity = 0;
                 puzzleBackground.Opacity = 0;
                 this.BackgroundColor = (Color)Application.Current.Resources["DarkYellow"];
                 progress.ProgressColor = (Color)Application.Current.Resources["AquaBlueDark"];

@@ -34,9 +34,9 @@ namespace welmeVo.Pages.Views
 
             if (Device.RuntimePlatform == "Android")
             {
-                // On Android the slider moves in whole steps of 1 without snapping to ticks.
+                // On Android the slider moves in whole steps of 1, as the +/- buttons do.
                 this.slider.StepFrequency = 1;
-                this.slider.SnapsTo = SnapsTo.None;
+                this.slider.SnapsTo = SnapsTo.StepValues;
 
 
                 this.btnIncrease.FontSize = this.btnDecrease.FontSize = 20;

@@ -40,6 +40,9 @@ namespace welmeVo.Pages.Views.Popups
             {
                 if (Equals(alertContent, value))
                     return;
+                // The previous content leaves the cell the new one takes.
+                if (alertContent != null)
+                    contentLayout.Children.Remove(alertContent);
                 alertContent = value;
                 OnPropertyChanged();
                 // Places the content in column 0, row 1 of contentLayout.
