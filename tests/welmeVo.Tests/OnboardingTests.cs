@@ -93,6 +93,18 @@ namespace welmeVo.Tests
             Assert.Null(Shown("permission", ""));
         }
 
+        /// <summary>alice signs in and agrees; the screen is read often while the tutorial video loads.</summary>
+        void AgreeAsAlice()
+        {
+            SignIn("alice");
+            See("[allow]");
+            Phone.Answer("allow");
+            foreach (var row in TermRows()) Phone.Tap(row);
+            Phone.SettleLimit = TimeSpan.FromMilliseconds(200);
+            Phone.Tap("Agree");
+            See("Loading...");
+        }
+
         [Fact]
         public void Tutorial_video_shows_its_loading_texts_and_closing_it_leads_to_the_slides()
         {
@@ -100,13 +112,7 @@ namespace welmeVo.Tests
             MediaManagerImplementation.StepDelay = TimeSpan.FromSeconds(1);
             try
             {
-                SignIn("alice");
-                See("[allow]");
-                Phone.Answer("allow");
-                foreach (var row in TermRows()) Phone.Tap(row);
-                Phone.SettleLimit = TimeSpan.FromMilliseconds(200);
-                Phone.Tap("Agree");
-                See("Loading...");
+                AgreeAsAlice();
                 See("Buffering...");
                 See("tutorial.mp4 Playing");
                 Phone.SettleLimit = TimeSpan.FromSeconds(20);
@@ -126,13 +132,7 @@ namespace welmeVo.Tests
             MediaManagerImplementation.StepDelay = TimeSpan.FromSeconds(5);
             try
             {
-                SignIn("alice");
-                See("[allow]");
-                Phone.Answer("allow");
-                foreach (var row in TermRows()) Phone.Tap(row);
-                Phone.SettleLimit = TimeSpan.FromMilliseconds(200);
-                Phone.Tap("Agree");
-                See("Loading...");
+                AgreeAsAlice();
                 Phone.Tap("cross.svg");
                 Assert.NotEqual(MediaManager.Player.MediaPlayerState.Playing, CrossMediaManager.Current.State);
                 Phone.SettleLimit = TimeSpan.FromSeconds(20);
