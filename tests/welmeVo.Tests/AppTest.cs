@@ -73,6 +73,19 @@ namespace welmeVo.Tests
         /// <summary>The user starts the app (extras: those of the starting Intent, e.g. a tapped notification's).</summary>
         protected Phone Start(IDictionary<string, string> extras = null) => Phone = Phone.Start(extras, DataDir);
 
+        /// <summary>The user starts the app and signs in to the first pack of the group (password: the login and "123"), up to the terms.</summary>
+        protected void SignInToTerms(string group, string login)
+        {
+            Start();
+            See(group);
+            Phone.Pick("Group", group);
+            Phone.Pick("Packs", "0");
+            Phone.Type("Login", login);
+            Phone.Type("Password", login + "123");
+            Phone.Tap("SIGN IN");
+            See("Agree");
+        }
+
         /// <summary>Waits until the screen shows the text; fails with the screen if it never does.</summary>
         protected void See(string text, double seconds = 30) => Assert.True(Phone.WaitFor(text, seconds), $"The screen never showed \"{text}\":\n{Phone.ScreenText}");
 

@@ -23,14 +23,7 @@ namespace welmeVo.Tests
         /// <summary>A returning user: signs in (sign-in screen, terms), the app's process ends and the app starts again on the main page.</summary>
         void SignedIn(string login, string group)
         {
-            Start();
-            See(group);
-            Phone.Pick("Group", group);
-            Phone.Pick("Packs", "0");
-            Phone.Type("Login", login);
-            Phone.Type("Password", login + "123");
-            Phone.Tap("SIGN IN");
-            See("Agree");
+            SignInToTerms(group, login);
             if (Phone.WaitFor("android.permission", 5)) Phone.Answer("allow");
             foreach (var box in Phone.Items.Where(i => i.Kind == "button" && i.Label == "").ToList()) Phone.Tap(box.N.ToString());
             Phone.Tap("Agree");

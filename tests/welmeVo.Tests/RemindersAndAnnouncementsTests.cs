@@ -52,14 +52,7 @@ namespace welmeVo.Tests
             if (study.SignedInPhone == null)
             {
                 AHost.UsageAccessGranted = true;
-                Start();
-                See("Lab 2 - Daily life");
-                Phone.Pick("Group", "Lab 2 - Daily life");
-                Phone.Pick("Packs", "Standard pack");
-                Phone.Type("Login", "carol");
-                Phone.Type("Password", "carol123");
-                Phone.Tap("SIGN IN");
-                See("Agree");
+                SignInToTerms("Lab 2 - Daily life", "carol");
                 AllowDialogs();
                 while (Shown("image", "uncheckedState") is AndroidHost.Phone.Item box) { Phone.Tap(box.N.ToString()); AllowDialogs(); }
                 Phone.Tap("Agree");

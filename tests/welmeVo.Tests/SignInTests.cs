@@ -98,19 +98,6 @@ namespace welmeVo.Tests
             Assert.Equal(before, Posted());
         }
 
-        /// <summary>The user starts the app and signs in to the first pack of the group, up to the terms.</summary>
-        void SignIn(string group, string login)
-        {
-            Start();
-            See(group);
-            Phone.Pick("Group", group);
-            Phone.Pick("Packs", "0");
-            Phone.Type("Login", login);
-            Phone.Type("Password", login + "123");
-            Phone.Tap("SIGN IN");
-            See("Agree");
-        }
-
         [Fact]
         public void On_a_Spanish_phone_keeping_English_signs_in_in_English()
         {
@@ -118,7 +105,7 @@ namespace welmeVo.Tests
             CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = new CultureInfo("es-ES");
             try
             {
-                SignIn("Lab 1 - Sleep and mood", "bob");
+                SignInToTerms("Lab 1 - Sleep and mood", "bob");
                 Assert.NotNull(Shown("button", "Agree"));
                 Assert.Equal(welmeVo.Models.Enums.LangEnum.En, welmeVo.ViewModel.VMLocator.LoginVM.CurrentUser.SelectedLanguage);
             }
@@ -135,7 +122,7 @@ namespace welmeVo.Tests
             TimeZoneInfo.ClearCachedData();
             try
             {
-                SignIn("Lab 2 - Daily life", "carol");
+                SignInToTerms("Lab 2 - Daily life", "carol");
                 var login = JArray.Parse(File.ReadAllText(Path.Combine(Server.DataDir, "Logins.json"))).Last(l => (string)l["Login"] == "carol");
                 Assert.Equal(zone.GetUtcOffset(DateTime.UtcNow).ToString(), (string)login["TimeZoneUtcOffsetString"]);
             }

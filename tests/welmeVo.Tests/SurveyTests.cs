@@ -19,14 +19,7 @@ namespace welmeVo.Tests
         /// <summary>alice signs in (lab 1, first pack), agrees, leaves the tutorial and the practice survey: the main page.</summary>
         void SignIn()
         {
-            Start();
-            See("Lab 1 - Sleep and mood");
-            Phone.Pick("Group", "Lab 1 - Sleep and mood");
-            Phone.Pick("Packs", "0");
-            Phone.Type("Login", "alice");
-            Phone.Type("Password", "alice123");
-            Phone.Tap("SIGN IN");
-            See("Agree");
+            SignInToTerms("Lab 1 - Sleep and mood", "alice");
             while (Phone.Waiting) Phone.Answer("allow");
             while (Shown("image", "uncheckedState.png") is Phone.Item box) Phone.Tap(box.N.ToString());
             Phone.Tap("Agree");
