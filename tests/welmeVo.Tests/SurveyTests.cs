@@ -154,7 +154,9 @@ namespace welmeVo.Tests
             Phone.Type(Items<Entry>().Last().N.ToString(), "3");                // 14 number, the last question
             Forward();
             See("Video diary");
-            Assert.Null(Shown("image", "surStar.png"));   // the reminder is handled
+            // The reminder is handled: the check-in's row has no star (the video diary's own reminder may have fired meanwhile).
+            var checkIn = Phone.Items.First(i => i.Label == "Daily check-in");
+            Assert.DoesNotContain(Phone.Items, i => i.Row == checkIn.Row && i.Text.Contains("surStar.png"));
 
             // Upload: the sync after the survey posts it; the server holds every answer.
             var survey = Received("UserSurveys", r => r.ToString().Contains("Gardening"));

@@ -1,5 +1,4 @@
 using welmeVo.Models.JsonModels.Responses;
-using welmeVo.ViewModel;
 using Xamarin.Forms;
 
 namespace welmeVo.Controls
@@ -28,10 +27,11 @@ namespace welmeVo.Controls
         {
             if (item != null)
             {
-                // Non-null items are expected to be SurveyDetailResModel, whose ID decides the
-                // template.
+                // Non-null items are expected to be SurveyDetailResModel. The template follows the
+                // flag its cell's visibility binds to, so a reminder that fires after the list was
+                // loaded cannot give the row an invisible cell.
                 var surveyModel = item as SurveyDetailResModel;
-                if (VMLocator.SurveyViewModel.LocalDataManager.HasUnhandledNotificationsForSurvey(surveyModel.ID))
+                if (surveyModel.HasUnhandledNotifications)
                 {
                     return this.NotificationCellTemplate;
                 }
