@@ -53,6 +53,7 @@ namespace welmeVo.Tests
             {
                 AHost.UsageAccessGranted = true;
                 SignInToTerms("Lab 2 - Daily life", "carol");
+                See("[allow]");
                 AllowDialogs();
                 while (Shown("image", "uncheckedState") is AndroidHost.Phone.Item box) { Phone.Tap(box.N.ToString()); AllowDialogs(); }
                 Phone.Tap("Agree");

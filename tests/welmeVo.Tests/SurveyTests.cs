@@ -20,7 +20,8 @@ namespace welmeVo.Tests
         void SignIn()
         {
             SignInToTerms("Lab 1 - Sleep and mood", "alice");
-            while (Phone.Waiting) Phone.Answer("allow");
+            See("[allow]");                                  // asked a second after the sign-in
+            Phone.Answer("allow");
             while (Shown("image", "uncheckedState.png") is Phone.Item box) Phone.Tap(box.N.ToString());
             Phone.Tap("Agree");
             Phone.Tap(Shown("image", "cross.svg").N.ToString());
